@@ -117,7 +117,7 @@ namespace UnityEngine
         {
             string ns = type.Namespace ?? "";
             return ns == "UnityEngine.UI" || ns == "UnityEngine.EventSystems" && type.Name != "EventSystem"
-                || type.Name == "Canvas" || type.Name == "CanvasGroup" || type.Name == "TextMeshProUGUI";
+                || type.Name == "Canvas" || type.Name == "CanvasGroup" || ns == "TMPro";
         }
 
         internal Component GetComponentOfType(Type type)
