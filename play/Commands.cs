@@ -18,6 +18,35 @@ namespace Play
                 case "wait":
                     EngineHost.Run(words.Length > 1 ? Number(words[1]) : EngineHost.FrameTime);
                     break;
+                case "press":
+                    if (words.Length < 2) return Error(line, "press Action [x [y]]");
+                    float[] value = new float[words.Length - 2];
+                    for (int i = 2; i < words.Length; i++) value[i - 2] = Number(words[i]);
+                    if (!EngineHost.Press(words[1], value)) { EngineHost.Frame(); return Error(line, $"no live action '{words[1]}' took it"); }
+                    EngineHost.Frame();
+                    break;
+                case "release":
+                    if (words.Length < 2) return Error(line, "release Action");
+                    if (!EngineHost.Release(words[1])) { EngineHost.Frame(); return Error(line, $"no live action '{words[1]}' took it"); }
+                    EngineHost.Frame();
+                    break;
+                case "key":
+                    if (words.Length < 2 || !Enum.TryParse(words[1], true, out KeyCode key)) return Error(line, "key KeyName (A-Z, Alpha0-9, F1-F12, Space, Escape, Return)");
+                    EngineHost.HoldKey(key);
+                    EngineHost.Frame();
+                    break;
+                case "click":
+                    if (words.Length < 2) return Error(line, "click Name");
+                    GameObject clicked = EngineHost.Find(string.Join(" ", words, 1, words.Length - 1));
+                    if (clicked == null) return Error(line, $"no active object named '{string.Join(" ", words, 1, words.Length - 1)}'");
+                    bool handled = EngineHost.Click(clicked);
+                    EngineHost.Frame();
+                    if (!handled) return Error(line, "nothing there takes a click");
+                    break;
+                case "texts":
+                    var texts = new List<string>();
+                    foreach (var (name, text) in EngineHost.Texts()) texts.Add($"{name}: {text.Replace("\n", " | ")}");
+                    return texts;
                 case "menu":
                     if (words.Length < 3) return Error(line, "menu Name Item");
                     GameObject target = EngineHost.Find(words[1]);

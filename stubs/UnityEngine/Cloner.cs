@@ -159,7 +159,7 @@ namespace UnityEngine
             }
             if (IsEngineType(type)) return value;
             if (!IsSerializableType(type)) return Skip;
-            object clone = type.IsValueType ? Activator.CreateInstance(type) : Activator.CreateInstance(type, true);
+            object clone = New(type);
             CopyFields(value, clone, map);
             return clone;
         }
@@ -171,9 +171,17 @@ namespace UnityEngine
             if (declared.IsArray) return Array.CreateInstance(declared.GetElementType(), 0);
             if (declared.IsGenericType && declared.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(declared);
             if (typeof(Object).IsAssignableFrom(declared) || IsEngineType(declared)) return null;
-            if (!declared.IsValueType && !declared.IsAbstract && IsSerializableType(declared) && declared.GetConstructor(Type.EmptyTypes) != null)
-                return Activator.CreateInstance(declared, true);
+            if (!declared.IsValueType && !declared.IsAbstract && IsSerializableType(declared)) return New(declared);
             return null;
+        }
+
+        /// <summary>A new instance with its field initialisers, or a blank one when the class has no parameterless constructor.</summary>
+        private static object New(Type type)
+        {
+            if (type.IsValueType) return Activator.CreateInstance(type);
+            return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true)
+                : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
         }
 
         /// <summary>Fills the null serialized fields of a script loaded with a scene, as Unity's loader does.</summary>

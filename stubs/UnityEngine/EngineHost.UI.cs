@@ -27,7 +27,7 @@ namespace UnityEngine
         /// drag and up go to the nearest object up the hierarchy that handles them, as a click does;
         /// enter and exit, as in Unity, to the object and each of its parents that handles them.
         /// </summary>
-        internal static bool Pointer(GameObject go, string kind, Vector2 screenPosition)
+        internal static bool PointerEvent(GameObject go, string kind, Vector2 screenPosition)
         {
             if (!Object.IsAlive(go) || !go.activeInHierarchy) return false;
             PointerEventData data = PointerAt(go, screenPosition);

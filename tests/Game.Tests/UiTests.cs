@@ -151,11 +151,11 @@ namespace Game.Tests
             });
             Run(0.1f);
 
-            Assert.True(EngineHost.Pointer(pad.knob.gameObject, "down", new Vector2(1060f, 490f)));
+            Assert.True(EngineHost.PointerEvent(pad.knob.gameObject, "down", new Vector2(1060f, 490f)));
             Assert.Equal(new Vector3(100f, -50f, 0f), pad.knob.localPosition);
-            Assert.True(EngineHost.Pointer(pad.knob.gameObject, "drag", new Vector2(1090f, 530f)));
+            Assert.True(EngineHost.PointerEvent(pad.knob.gameObject, "drag", new Vector2(1090f, 530f)));
             Assert.Equal(new Vector2(30f, 40f), pad.dragged);
-            Assert.False(EngineHost.Pointer(pad.knob.gameObject, "up", new Vector2(1090f, 530f)));
+            Assert.False(EngineHost.PointerEvent(pad.knob.gameObject, "up", new Vector2(1090f, 530f)));
         }
 
         [Fact]

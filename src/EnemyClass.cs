@@ -1,0 +1,7 @@
+/// <summary>
+/// Clase de un enemigo (EnemyData.enemyClass).
+/// </summary>
+public enum EnemyClass
+{
+    Ground
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Modo de disparo de la ametralladora del jugador.
+/// </summary>
+public enum MachineGunFireMode
+{
+    Alternating
+}
