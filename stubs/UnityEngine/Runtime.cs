@@ -255,7 +255,7 @@ namespace UnityEngine
     }
 
     /// <summary>The project's settings: its tags and its layers, holding every name that the scripts use.</summary>
-    internal static class ProjectSettings
+    internal static partial class ProjectSettings
     {
         internal static readonly string[] Tags =
         {
