@@ -9,12 +9,6 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    /// <summary>An image asset; blank, as nothing is drawn.</summary>
-    public class Sprite : Object { }
-
-    /// <summary>A material asset; blank, as nothing is drawn.</summary>
-    public class Material : Object { }
-
     public enum RenderMode { ScreenSpaceOverlay = 0, WorldSpace = 2 }
 
     public enum TextAnchor { UpperLeft = 0, MiddleCenter = 4 }
