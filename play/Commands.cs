@@ -37,7 +37,7 @@ namespace Play
                     break;
                 case "click":
                     if (words.Length < 2) return Error(line, "click Name");
-                    GameObject clicked = EngineHost.Find(string.Join(" ", words, 1, words.Length - 1));
+                    GameObject clicked = Find(string.Join(" ", words, 1, words.Length - 1));
                     if (clicked == null) return Error(line, $"no active object named '{string.Join(" ", words, 1, words.Length - 1)}'");
                     bool handled = EngineHost.Click(clicked);
                     EngineHost.Frame();
@@ -49,7 +49,7 @@ namespace Play
                     return texts;
                 case "menu":
                     if (words.Length < 3) return Error(line, "menu Name Item");
-                    GameObject target = EngineHost.Find(words[1]);
+                    GameObject target = Find(words[1]);
                     if (target == null) return Error(line, $"no active object named '{words[1]}'");
                     if (!EngineHost.ContextMenu(target, string.Join(" ", words, 2, words.Length - 2)))
                         return Error(line, $"no context menu item '{string.Join(" ", words, 2, words.Length - 2)}' on '{words[1]}'");
@@ -64,6 +64,17 @@ namespace Play
                     return Error(line, "unknown command");
             }
             return Array.Empty<string>();
+        }
+
+        /// <summary>The active object of that name; "Name#2" is the second one, in the order they were made.</summary>
+        public static GameObject Find(string name)
+        {
+            int hash = name.LastIndexOf('#');
+            if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out int index)) return EngineHost.Find(name);
+            string baseName = name.Substring(0, hash);
+            foreach (GameObject go in EngineHost.SceneObjects())
+                if (go.name == baseName && go.activeInHierarchy && --index == 0) return go;
+            return null;
         }
 
         private static float Number(string word) => float.Parse(word, CultureInfo.InvariantCulture);

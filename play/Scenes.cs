@@ -7,8 +7,8 @@ namespace Play
     {
         public static void Register()
         {
-            EngineHost.RegisterScene("MainMenu", () => { });
-            EngineHost.RegisterScene("Hangar", () => { });
+            EngineHost.RegisterScene("MainMenu", MenuScenes.MainMenu);
+            EngineHost.RegisterScene("Hangar", MenuScenes.Hangar);
             EngineHost.RegisterScene("SampleScene", () => { });
         }
     }

@@ -5,10 +5,11 @@ namespace Play
 {
     public static class Session
     {
-        /// <summary>Resets the engine (PlayerPrefs read from dataDir, or GAME_DATA_DIR), registers the scenes and loads one.</summary>
+        /// <summary>Resets the engine (PlayerPrefs read from dataDir, or GAME_DATA_DIR), registers the scenes, loads one and runs its first frame.</summary>
         public static bool Start(string scene, string dataDir = null, int seed = 0)
         {
             EngineHost.Reset(dataDir, seed);
+            Assets.Load();
             Scenes.Register();
             if (!EngineHost.HasScene(scene))
             {
@@ -16,6 +17,7 @@ namespace Play
                 return false;
             }
             EngineHost.LoadScene(scene);
+            EngineHost.Frame();
             return true;
         }
     }
