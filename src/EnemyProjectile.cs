@@ -1,10 +1,11 @@
 using UnityEngine;
 
 /// <summary>
-/// Disparo enemigo (el tipo antiguo, con empuje): sale hacia su transform.up, daña y empuja al
-/// jugador al tocarlo (PlayerHealth.TakeDamage) y se destruye. El escudo lee su daño (IProjectile).
-/// Bateado por el jugador (DeflectTrigger, PlayerMineBatter), pasa a la capa BattedProjectiles,
-/// vuela hacia el objetivo que le dan y daña a lo que no es el jugador.
+/// Disparo enemigo: sale hacia su transform.up (la rotación del firePoint de EnemyShooting o
+/// MultiProjectileShooter), daña y empuja al jugador al tocarlo (PlayerHealth.TakeDamage) y se
+/// destruye. El escudo lee su daño (IProjectile). Bateado por el jugador (DeflectTrigger,
+/// PlayerMineBatter), pasa a la capa BattedProjectiles, vuela hacia el objetivo que le dan y daña a
+/// lo que no es el jugador. EnemyStraightProjectile y EnemyTargetedProjectile son sus variantes.
 /// </summary>
 [RequireComponent(typeof(Rigidbody2D))]
 public class EnemyProjectile : MonoBehaviour, IProjectile, IBattable
@@ -40,8 +41,8 @@ public class EnemyProjectile : MonoBehaviour, IProjectile, IBattable
     private float knockbackForce;
     private Transform battedTarget;
     /// <summary>
-    /// Destroy llega al final del frame; esto evita contar dos veces un impacto (el jugador y su
-    /// escudo pueden tocarse en el mismo paso).
+    /// Destroy llega al final del frame; esto evita contar dos veces un impacto (un cuerpo de varios
+    /// colliders, o dos enemigos, pueden tocarse en el mismo paso).
     /// </summary>
     private bool hasHit = false;
 
@@ -49,10 +50,18 @@ public class EnemyProjectile : MonoBehaviour, IProjectile, IBattable
     {
         rb = GetComponent<Rigidbody2D>();
         knockbackForce = defaultKnockbackForce;
-        // Quien dispara le da la rotación; si además le da velocidad (Initialize, TracerMovement),
-        // esa manda.
-        rb.linearVelocity = transform.up * speed;
+        // Si quien dispara le da además velocidad (Initialize, TracerMovement), esa manda.
+        rb.linearVelocity = transform.up * speed; // por si la dirección de salida es nula
+        SetHeading(LaunchDirection(), speed);
         ProjectileUtils.DestroyProjectileWithParticlesDelayed(transform, lifetime);
+    }
+
+    /// <summary>
+    /// Hacia dónde sale el disparo: hacia donde apunta quien lo instancia.
+    /// </summary>
+    protected virtual Vector2 LaunchDirection()
+    {
+        return transform.up;
     }
 
     /// <summary>

@@ -2,115 +2,14 @@ using UnityEngine;
 
 /// <summary>
 /// Disparo enemigo dirigido: al aparecer apunta a donde está el jugador (tag "Player") y vuela recto
-/// hacia ese punto; sin jugador sale hacia su transform.up. Daña al jugador al tocarlo y se
-/// destruye. El escudo lee su daño (IProjectile). Bateado por el jugador, pasa a la capa
-/// BattedProjectiles, vuela hacia el objetivo que le dan y daña a lo que no es el jugador.
+/// hacia ese punto, sin perseguirlo; sin jugador sale como un EnemyProjectile, hacia su
+/// transform.up.
 /// </summary>
-[RequireComponent(typeof(Rigidbody2D))]
-public class EnemyTargetedProjectile : MonoBehaviour, IProjectile, IBattable
+public class EnemyTargetedProjectile : EnemyProjectile
 {
-    [Header("Vuelo")]
-    [Tooltip("Velocidad del disparo.")]
-    [SerializeField] private float speed = 8f;
-    [Tooltip("Segundos antes de que el disparo se destruya solo.")]
-    [SerializeField] private float lifetime = 5f;
-
-    [Header("Daño")]
-    [SerializeField] private float damage = 10f;
-
-    [Header("Bateo")]
-    [Tooltip("Velocidad del disparo cuando el jugador lo batea.")]
-    [SerializeField] private float battedSpeed = 15f;
-
-    [Header("Efectos")]
-    [Tooltip("Efecto que se instancia al impactar. Opcional.")]
-    [SerializeField] private GameObject impactEffectPrefab;
-
-    /// <summary>
-    /// Un disparo se batea una sola vez: DeflectTrigger y Bat lo comprueban.
-    /// </summary>
-    [HideInInspector] public bool hasBeenBatted = false;
-
-    public float Damage => damage;
-
-    private Rigidbody2D rb;
-    private Transform battedTarget;
-    private bool hasHit = false;
-
-    void Awake()
+    protected override Vector2 LaunchDirection()
     {
-        rb = GetComponent<Rigidbody2D>();
-        // La dirección se fija una vez, al salir: no persigue al jugador.
         GameObject player = GameObject.FindGameObjectWithTag("Player");
-        Vector2 direction = player != null ? (Vector2)(player.transform.position - transform.position) : (Vector2)transform.up;
-        rb.linearVelocity = transform.up * speed; // por si el jugador está justo en el punto de salida
-        SetHeading(direction, speed);
-        ProjectileUtils.DestroyProjectileWithParticlesDelayed(transform, lifetime);
-    }
-
-    /// <summary>
-    /// IBattable: el disparo vuela hacia newTarget y lo sigue mientras exista.
-    /// </summary>
-    public void Bat(Transform newTarget)
-    {
-        if (hasBeenBatted) return;
-        hasBeenBatted = true;
-        battedTarget = newTarget;
-        gameObject.layer = LayerMask.NameToLayer("BattedProjectiles");
-
-        Vector2 direction = newTarget != null ? (Vector2)(newTarget.position - transform.position) : -rb.linearVelocity;
-        SetHeading(direction, battedSpeed);
-        Debug.Log($"<color=orange>¡Disparo dirigido bateado!</color> {gameObject.name} → {(newTarget != null ? newTarget.name : "rebote")}");
-    }
-
-    void FixedUpdate()
-    {
-        if (hasBeenBatted && battedTarget != null)
-        {
-            SetHeading(battedTarget.position - transform.position, battedSpeed);
-        }
-    }
-
-    private void SetHeading(Vector2 direction, float newSpeed)
-    {
-        if (direction.sqrMagnitude < 0.0001f) return;
-        direction.Normalize();
-        rb.linearVelocity = direction * newSpeed;
-        transform.rotation = Quaternion.LookRotation(Vector3.forward, direction);
-    }
-
-    private void OnTriggerEnter2D(Collider2D other)
-    {
-        if (hasHit) return;
-
-        if (!hasBeenBatted)
-        {
-            // Solo el collider del propio jugador: su escudo (hijo) destruye el disparo por su cuenta.
-            PlayerHealth playerHealth = other.GetComponent<PlayerHealth>();
-            if (playerHealth == null) return;
-
-            hasHit = true;
-            playerHealth.TakeDamage(damage, transform.position, rb.linearVelocity.normalized, 0f, false, gameObject);
-            // Con el deflect activo PlayerHealth no daña y batea lo que lo causó: el disparo sigue vivo.
-            if (hasBeenBatted)
-            {
-                hasHit = false;
-                return;
-            }
-        }
-        else
-        {
-            IDamageable damageable = other.GetComponentInParent<IDamageable>();
-            if (damageable == null || damageable is PlayerHealth) return;
-
-            hasHit = true;
-            damageable.TakeDamage(damage, transform.position, rb.linearVelocity.normalized, 0f, false, gameObject);
-        }
-
-        if (impactEffectPrefab != null)
-        {
-            Instantiate(impactEffectPrefab, transform.position, Quaternion.identity);
-        }
-        ProjectileUtils.DestroyProjectileWithParticles(transform);
+        return player != null ? (Vector2)(player.transform.position - transform.position) : (Vector2)transform.up;
     }
 }
