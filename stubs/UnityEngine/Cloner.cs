@@ -170,6 +170,7 @@ namespace UnityEngine
             if (declared == typeof(string)) return "";
             if (declared.IsArray) return Array.CreateInstance(declared.GetElementType(), 0);
             if (declared.IsGenericType && declared.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(declared);
+            if (typeof(UnityEventBase).IsAssignableFrom(declared) && !declared.IsAbstract) return Activator.CreateInstance(declared, true);
             if (typeof(Object).IsAssignableFrom(declared) || IsEngineType(declared)) return null;
             if (!declared.IsValueType && !declared.IsAbstract && IsSerializableType(declared)) return New(declared);
             return null;

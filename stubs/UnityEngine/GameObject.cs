@@ -87,19 +87,15 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
+        /// <summary>Types being added right now, so that two components requiring each other add each other once.</summary>
+        private static readonly HashSet<Type> adding = new HashSet<Type>();
+
         internal Component AddComponent(Type type)
         {
             if (type.IsAbstract) throw new ArgumentException($"Cannot add component of abstract type {type.Name}");
-            foreach (RequireComponent require in type.GetCustomAttributes<RequireComponent>(true))
-            {
-                foreach (Type needed in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
-                {
-                    if (needed == null || GetComponentOfType(needed) != null) continue;
-                    if (needed == typeof(RectTransform)) { Transform.MakeRect(this); continue; }
-                    if (needed.IsAbstract) continue;
-                    AddComponent(needed);
-                }
-            }
+            adding.Add(type);
+            try { AddRequired(type); }
+            finally { adding.Remove(type); }
             if (type == typeof(RectTransform) || type == typeof(Transform))
             {
                 if (type == typeof(RectTransform)) Transform.MakeRect(this);
@@ -111,6 +107,20 @@ namespace UnityEngine
             components.Add(component);
             Engine.ComponentAdded(component);
             return component;
+        }
+
+        private void AddRequired(Type type)
+        {
+            foreach (RequireComponent require in type.GetCustomAttributes<RequireComponent>(true))
+            {
+                foreach (Type needed in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                {
+                    if (needed == null || GetComponentOfType(needed) != null || adding.Contains(needed)) continue;
+                    if (needed == typeof(RectTransform)) { Transform.MakeRect(this); continue; }
+                    if (needed.IsAbstract) continue;
+                    AddComponent(needed);
+                }
+            }
         }
 
         private static bool UsesRectTransform(Type type)
