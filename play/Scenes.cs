@@ -9,7 +9,7 @@ namespace Play
         {
             EngineHost.RegisterScene("MainMenu", MenuScenes.MainMenu);
             EngineHost.RegisterScene("Hangar", MenuScenes.Hangar);
-            EngineHost.RegisterScene("SampleScene", () => { });
+            EngineHost.RegisterScene("SampleScene", SampleScene.Build);
         }
     }
 }

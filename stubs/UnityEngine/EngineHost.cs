@@ -191,6 +191,17 @@ namespace UnityEngine
             Engine.SceneObjects().FirstOrDefault(go => go.name == name && go.activeInHierarchy);
 
         internal static IEnumerable<GameObject> SceneObjects() => Engine.SceneObjects();
+
+        /// <summary>The live scene objects or components of that type, active or not.</summary>
+        internal static IEnumerable<T> FindAll<T>() where T : Object
+        {
+            foreach (GameObject go in Engine.SceneObjects())
+            {
+                if (go is T g) yield return g;
+                foreach (Component c in go.components.ToArray())
+                    if (c is T t && !c.isDestroyed) yield return t;
+            }
+        }
     }
 
     internal static class GameObjectHostExtensions

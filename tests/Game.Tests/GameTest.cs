@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Play;
 using UnityEngine;
 using Xunit;
 
@@ -18,6 +20,24 @@ namespace Game.Tests
             Debug.Echo = false;
             EngineHost.Reset(DataDir);
         }
+
+        /// <summary>Starts the game on a scene as the start does (its first frame run).</summary>
+        protected void StartScene(string scene, int seed = 0) => Assert.True(Session.Start(scene, DataDir, seed));
+
+        /// <summary>Applies input lines as the start does; returns what they print besides the log.</summary>
+        protected static List<string> Do(params string[] lines) => lines.SelectMany(Commands.Apply).ToList();
+
+        /// <summary>The text shown by the active object of that name ("Name#2" for the second).</summary>
+        protected static string TextOf(string name) => Commands.Find(name)?.GetComponent<TMPro.TMP_Text>()?.text;
+
+        /// <summary>Saves PlayerPrefs as a previous session would have left them.</summary>
+        protected void Saved(params (string key, int value)[] prefs)
+        {
+            Directory.CreateDirectory(DataDir);
+            File.WriteAllLines(Path.Combine(DataDir, "playerprefs.txt"), prefs.Select(p => p.key + "\t" + p.value));
+        }
+
+        protected static T Find<T>() where T : UnityEngine.Object => EngineHost.FindAll<T>().FirstOrDefault();
 
         protected static void Run(float seconds) => EngineHost.Run(seconds);
 
