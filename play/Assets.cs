@@ -28,6 +28,8 @@ namespace Play
                 AbilityUpgrade("Special_Attack_Unlock", "Ataque Especial", AbilityType.SpecialAttack, "Desbloquea el corte especial", Cost(300, essence: 10)),
                 DroneUpgrade(),
             };
+            // Resources/HomingMissiles.asset: the homing-missile upgrade, as HomingMissileDebugger loads it.
+            EngineHost.RegisterResource("HomingMissiles", PermanentUpgrades.Find(u => u.upgradeID == "Homing Missiles"));
         }
 
         public static CurrencyCollection Cost(int gold, int crystals = 0, int essence = 0)

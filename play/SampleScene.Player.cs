@@ -18,8 +18,7 @@ namespace Play
             Set(player.AddComponent<PlayerStats>(), "allPermanentUpgrades", Assets.PermanentUpgrades);
             player.AddComponent<PlayerVisualAttachments>();
             player.AddComponent<PlayerProgression>();
-            var health = player.AddComponent<PlayerHealth>();
-            player.AddComponent<PlayerCounterAttack>();
+            var health = player.AddComponent<PlayerHealth>(); // brings its PlayerCounterAttack (RequireComponent)
             player.AddComponent<PlayerMovement>();
             var shooting = player.AddComponent<PlayerShooting>();
 
