@@ -43,6 +43,23 @@ namespace Play
                     EngineHost.Frame();
                     if (!handled) return Error(line, "nothing there takes a click");
                     break;
+                case "pointer":
+                    if (words.Length != 5 || !(words[1] is "down" or "drag" or "up")) return Error(line, "pointer down|drag|up Name x y");
+                    GameObject touched = Find(words[2]);
+                    if (touched == null) return Error(line, $"no active object named '{words[2]}'");
+                    bool took = EngineHost.PointerEvent(touched, words[1], new Vector2(Number(words[3]), Number(words[4])));
+                    EngineHost.Frame();
+                    if (!took) return Error(line, $"nothing there takes a pointer {words[1]}");
+                    break;
+                case "touch":
+                    if (words.Length != 4) return Error(line, "touch press|move|release x y");
+                    var at = new Vector2(Number(words[2]), Number(words[3]));
+                    if (words[1] == "press") EngineHost.PointerPress(at);
+                    else if (words[1] == "move") EngineHost.PointerMove(at);
+                    else if (words[1] == "release") EngineHost.PointerRelease(at);
+                    else return Error(line, "touch press|move|release x y");
+                    EngineHost.Frame();
+                    break;
                 case "texts":
                     var texts = new List<string>();
                     foreach (var (name, text) in EngineHost.Texts()) texts.Add($"{name}: {text.Replace("\n", " | ")}");
