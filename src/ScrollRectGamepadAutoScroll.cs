@@ -36,7 +36,8 @@ public class ScrollRectGamepadAutoScroll : MonoBehaviour
     }
 
     /// <summary>
-    /// Works in the content panel's local space with y growing downward as the list scrolls.
+    /// Works in the content panel's local space (y up), where the visible window runs from -content y
+    /// down one viewport height.
     /// Example: viewport 400, content y 100, so rows from 100 to 500 below the top are visible.
     /// </summary>
     private void ScrollToView(RectTransform target)
@@ -55,8 +56,8 @@ public class ScrollRectGamepadAutoScroll : MonoBehaviour
 
         // Both bounds assume the target's pivot is centered and that it is a direct child of the
         // content, since its localPosition is read as a content offset.
-        float upperBound = -targetTransformPosition.y + (targetHeight / 2);
-        float lowerBound = -targetTransformPosition.y - (targetHeight / 2);
+        float upperBound = targetTransformPosition.y + (targetHeight / 2);
+        float lowerBound = targetTransformPosition.y - (targetHeight / 2);
 
         // Scroll Up
         if (upperBound > upperCoverage)
