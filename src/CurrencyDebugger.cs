@@ -5,10 +5,6 @@ using UnityEngine;
 /// </summary>
 public class CurrencyDebugger : MonoBehaviour
 {
-    /// <summary>
-    /// These keys are only configuration; Update is empty, so pressing them does nothing here and
-    /// the actions run from the context menu.
-    /// </summary>
     [Header("Debugging Controls")]
     [Tooltip("Presiona para mostrar todas las monedas guardadas")]
     [SerializeField] private KeyCode showCurrenciesKey = KeyCode.F1;
@@ -19,6 +15,9 @@ public class CurrencyDebugger : MonoBehaviour
 
     private void Update()
     {
+        if (Input.GetKeyDown(showCurrenciesKey)) ShowAllCurrencies();
+        if (Input.GetKeyDown(addTestCurrenciesKey)) AddTestCurrencies();
+        if (Input.GetKeyDown(resetCurrenciesKey)) ResetAllCurrencies();
     }
 
     /// <summary>

@@ -153,8 +153,6 @@ public class DroneSystemDebugger : MonoBehaviour
         
         report.AppendLine("✅ MetaProgressionManager disponible");
         
-        // This ID differs from "Drone_Companion" searched in the asset section below; both are
-        // shown side by side.
         int currentLevel = MetaProgressionManager.Instance.GetUpgradeLevel("drone_companion_system");
         bool isPurchased = MetaProgressionManager.Instance.IsUpgradePurchased("drone_companion_system");
         
@@ -176,7 +174,7 @@ public class DroneSystemDebugger : MonoBehaviour
         
         foreach (var upgrade in allUpgrades)
         {
-            if (upgrade.upgradeID == "Drone_Companion")
+            if (upgrade.upgradeID == "drone_companion_system")
             {
                 droneUpgrade = upgrade;
                 break;

@@ -243,9 +243,13 @@ public class UpgradeSystemDebugger : MonoBehaviour
     [ContextMenu("Add Test Currencies")]
     public void AddTestCurrencies()
     {
-        // Only logs a success message; no currency is actually added.
         if (MetaProgressionManager.Instance != null)
         {
+            // The amounts of MetaProgressionManager.AddTestCurrencies, added here because a call to
+            // that [Conditional("UNITY_EDITOR")] method is dropped wherever UNITY_EDITOR is not defined.
+            MetaProgressionManager.Instance.AddCurrency(CurrencyType.Gold, 1000);
+            MetaProgressionManager.Instance.AddCurrency(CurrencyType.Crystals, 50);
+            MetaProgressionManager.Instance.AddCurrency(CurrencyType.Essence, 10);
             Debug.Log("✅ Monedas de prueba añadidas");
         }
         else

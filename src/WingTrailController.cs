@@ -73,7 +73,7 @@ public class WingTrailController : MonoBehaviour
     void Update()
     {
         // Calcular velocidad actual
-        currentSpeed = playerRigidbody.linearVelocity.magnitude;
+        currentSpeed = GetComponent<PlayerMovement>().CurrentVelocity.magnitude;
 
         UpdateTrails();
 
