@@ -265,8 +265,10 @@ namespace UnityEngine
 
         internal static void Clear()
         {
-            foreach (GameObject go in objects.ToArray())
-                if (!go.isDestroyed && go.transform.parentTransform == null) DestroyGameObject(go);
+            // Until none is left: a script's OnDestroy may make an object (a lazy singleton) meanwhile.
+            while (objects.Any(go => !go.isDestroyed && go.transform.parentTransform == null))
+                foreach (GameObject go in objects.ToArray())
+                    if (!go.isDestroyed && go.transform.parentTransform == null) DestroyGameObject(go);
             foreach (Object asset in assets.ToArray()) asset.isDestroyed = true;
             objects.Clear();
             behaviours.Clear();

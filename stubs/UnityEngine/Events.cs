@@ -11,31 +11,33 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
-        /// <summary>Calls set on the event in the editor: a target object and a method name, kept by Instantiate.</summary>
-        internal readonly List<(Object target, string method)> persistent = new List<(Object, string)>();
+        /// <summary>Calls set on the event in the editor: a target object, a method name and the inspector's
+        /// argument if one was set (given instead of the event's own), kept by Instantiate.</summary>
+        internal readonly List<(Object target, string method, object argument)> persistent = new List<(Object, string, object)>();
 
         public void RemoveAllListeners() => ClearRuntime();
 
         internal abstract void ClearRuntime();
 
-        internal void AddPersistentListener(Object target, string method) => persistent.Add((target, method));
+        internal void AddPersistentListener(Object target, string method, object argument = null) => persistent.Add((target, method, argument));
 
         protected void InvokePersistent(object argument)
         {
-            foreach (var (target, method) in persistent.ToArray())
+            foreach (var (target, method, set) in persistent.ToArray())
             {
                 if (!Object.IsAlive(target)) continue;
-                MethodInfo m = argument == null ? Messages.Find(target.GetType(), method) : Messages.FindForMessage(target.GetType(), method, argument);
+                object arg = set ?? argument;
+                MethodInfo m = arg == null ? Messages.Find(target.GetType(), method) : Messages.FindForMessage(target.GetType(), method, arg);
                 if (m == null) { Debug.LogError($"Missing method {method} on {target.name}"); continue; }
-                Messages.Invoke(target, m, m.GetParameters().Length == 0 ? Array.Empty<object>() : new[] { argument });
+                Messages.Invoke(target, m, m.GetParameters().Length == 0 ? Array.Empty<object>() : new[] { arg });
             }
         }
 
         internal UnityEventBase CloneFor(Dictionary<Object, Object> map)
         {
             var copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
-            foreach (var (target, method) in persistent)
-                copy.persistent.Add((target != null && map.TryGetValue(target, out Object mapped) ? mapped : target, method));
+            foreach (var (target, method, argument) in persistent)
+                copy.persistent.Add((target != null && map.TryGetValue(target, out Object mapped) ? mapped : target, method, argument));
             return copy;
         }
     }
