@@ -28,6 +28,9 @@ namespace Play
                 AbilityUpgrade("Special_Attack_Unlock", "Ataque Especial", AbilityType.SpecialAttack, "Desbloquea el corte especial", Cost(300, essence: 10)),
                 DroneUpgrade(),
             };
+            // The reinforced hull shows a plate on the player's HullAnchor (PlayerVisualAttachments).
+            PermanentUpgrades[0].visualAttachmentPrefab = EngineHost.Prefab("HullPlate", p => p.AddComponent<SpriteRenderer>().sprite = BlankSprite);
+            PermanentUpgrades[0].anchorPointName = "HullAnchor";
         }
 
         public static CurrencyCollection Cost(int gold, int crystals = 0, int essence = 0)
