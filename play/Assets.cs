@@ -30,6 +30,9 @@ namespace Play
             };
             // Resources/HomingMissiles.asset: the homing-missile upgrade, as HomingMissileDebugger loads it.
             EngineHost.RegisterResource("HomingMissiles", PermanentUpgrades.Find(u => u.upgradeID == "Homing Missiles"));
+            // The reinforced hull shows a plate on the player's HullAnchor (PlayerVisualAttachments).
+            PermanentUpgrades[0].visualAttachmentPrefab = EngineHost.Prefab("HullPlate", p => p.AddComponent<SpriteRenderer>().sprite = BlankSprite);
+            PermanentUpgrades[0].anchorPointName = "HullAnchor";
         }
 
         public static CurrencyCollection Cost(int gold, int crystals = 0, int essence = 0)

@@ -47,6 +47,14 @@ namespace Game.Tests
             return (tracer, laser);
         }
 
+        /// <summary>The first boss shot of a run shows the laser tutorial, which holds time until a key.</summary>
+        private static void SeeLaserTutorial(Transform boss)
+        {
+            GameObject shot = BossShot(boss);
+            Do("wait 0.5", "key Space", "wait 0.5");
+            Object.Destroy(shot);
+        }
+
         private static GameObject SpawnedEnemy()
         {
             Do("wait 3.1"); // the spawner's first drones, just above the screen
@@ -60,7 +68,7 @@ namespace Game.Tests
             StartScene("SampleScene");
             GameObject boss = Body("TestBoss", null, 0.5f, false, true, "Enemy", "Enemy");
             boss.transform.position = new Vector3(-4f, 3f, 0f);
-            Do("wait 0.1");
+            SeeLaserTutorial(boss.transform);
 
             DashInto(BossShot(boss.transform));
             Assert.True(Logged("Ghost intercepted Boss Projectile: BossLaser"));
@@ -131,6 +139,7 @@ namespace Game.Tests
             StartScene("SampleScene");
             GameObject boss = Body("TestBoss", null, 0.5f, false, true, "Enemy", "Enemy");
             boss.transform.position = new Vector3(-4f, 3f, 0f);
+            SeeLaserTutorial(boss.transform);
             var (_, laser) = Tracer();
 
             GameObject drone = SpawnedEnemy();
