@@ -1,6 +1,7 @@
 // The start's SampleScene (the run), built in code as the editor's scene file would hold it. Each
 // part of the scene is built in its own file; this one runs them in order and holds what they
 // share.
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Play
@@ -15,6 +16,9 @@ namespace Play
             public GameObject Player;
             public EnemySpawner Spawner;
             public DifficultyDirector Director;
+            /// <summary>Every enemy prefab of the waves; the Tracer among them (SampleScene.Enemies.cs).</summary>
+            public List<GameObject> EnemyPrefabs = new List<GameObject>();
+            public GameObject Tracer;
         }
 
         public static void Build()

@@ -186,7 +186,8 @@ public class EnemySpawner : MonoBehaviour
     }
 
     /// <summary>
-    /// El enemigo vivo más cercano a la posición, o null si no queda ninguno.
+    /// El enemigo vivo más cercano a la posición, sin contar uno que esté justo en ella (el enemigo
+    /// bateado no es su propio objetivo), o null si no queda ninguno.
     /// </summary>
     public GameObject GetClosestEnemy(Vector3 position)
     {
@@ -195,7 +196,7 @@ public class EnemySpawner : MonoBehaviour
         foreach (GameObject enemy in ActiveEnemies)
         {
             float distance = Vector3.Distance(position, enemy.transform.position);
-            if (distance < closestDistance)
+            if (distance > 0f && distance < closestDistance)
             {
                 closestDistance = distance;
                 closest = enemy;

@@ -146,6 +146,7 @@ namespace UnityEngine
                 Scheduler.RunInvokes();
                 Scheduler.Resume(Coroutine.Wake.NextFrame);
                 Engine.Broadcast("LateUpdate");
+                Renderer.SendVisibility();
                 Scheduler.Resume(Coroutine.Wake.EndOfFrame);
                 Engine.FlushDestroyed();
                 InputEndFrame();

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine, written for this project: what draws and animates, as plain
-// components and assets that keep what is set on them and draw nothing: Renderer, SpriteRenderer,
+// components and assets that keep what is set on them and draw nothing (a renderer only tells its
+// scripts when it comes into or leaves the main camera's view): Renderer, SpriteRenderer,
 // Sprite, Material, Shader, LineRenderer, TextMesh and Animator; and the namespace
 // UnityEngine.Rendering.
 using System;
@@ -16,6 +17,27 @@ namespace UnityEngine
         public Bounds bounds => ComputeBounds();
 
         internal virtual Bounds ComputeBounds() => new Bounds(transform.position, Vector3.zero);
+
+        [NonSerialized] private bool visible;
+
+        /// <summary>After LateUpdate, as Unity's rendering does: OnBecameVisible and OnBecameInvisible to the scripts of a
+        /// renderer's object when its bounds come into or leave the main camera's view.</summary>
+        internal static void SendVisibility()
+        {
+            Camera cam = Camera.main;
+            foreach (Object o in Engine.FindObjects(typeof(Renderer)))
+            {
+                var r = (Renderer)o;
+                Bounds b = r.bounds;
+                Vector3 min = cam != null ? cam.WorldToViewportPoint(b.center - b.extents) : default;
+                Vector3 max = cam != null ? cam.WorldToViewportPoint(b.center + b.extents) : default;
+                bool inView = cam != null && r.enabled && max.x >= 0f && min.x <= 1f && max.y >= 0f && min.y <= 1f;
+                if (inView == r.visible) continue;
+                r.visible = inView;
+                foreach (Component c in r.gameObject.components.ToArray())
+                    if (c is MonoBehaviour mb && IsAlive(mb)) Messages.Call(mb, inView ? "OnBecameVisible" : "OnBecameInvisible");
+            }
+        }
     }
 
     public class SpriteRenderer : Renderer
