@@ -3,7 +3,6 @@
 // BossFloatingAnimation, and its abilities as assets (laser, semicircle volley, dive); its charge
 // effects clean themselves up with ChargeVFXAutoDestroy.
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using static Play.Build;
@@ -102,20 +101,7 @@ namespace Play
             Set(Obj("BossArrivalController").AddComponent<BossArrivalController>(),
                 "bossPrefabs", new List<GameObject> { boss },
                 "waveCyclesBeforeFirstBoss", 1);
-
-            // The dive is parried by the dash's ghost; a scene without one gets this one.
-            var movement = parts.Player.GetComponent<PlayerMovement>();
-            if (Serialized<GameObject>(movement, "ghostPrefab") == null)
-                Set(movement, "ghostPrefab", EngineHost.Prefab("DashGhost", ghost =>
-                {
-                    Physical(ghost, 0.5f, true, true, "PlayerGhostActive");
-                    Set(ghost.AddComponent<GhostCollider>(), "bossDiveAttackParryLayer", Mask("BossDive"));
-                }));
         }
-
-        /// <summary>What another part of the scene set in a serialized field.</summary>
-        static T Serialized<T>(object target, string field) =>
-            (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
 
         /// <summary>The boss's laser: a trigger on a kinematic body, on the BossProjectile layer, tagged EnemyProjectile.</summary>
         static GameObject BossLaserPrefab() => EngineHost.Prefab("BossLaser", shot =>

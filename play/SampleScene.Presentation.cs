@@ -58,27 +58,12 @@ namespace Play
                 Obj("TutorialText", p.transform).AddComponent<Text>();
             });
             Set(Obj("TutorialManager").AddComponent<TutorialManager>(), "tutorialPopupPrefab", popup, "mainCanvas", parts.Hud);
-            DiveBombWave(parts);
 
             TMP_FontAsset font = EngineHost.Asset<TMP_FontAsset>("Rewards SDF");
             Set(Obj("FontManager").AddComponent<FontManager>(), "mainFont", font);
             Set(Obj("FontTester").AddComponent<FontTester>(), "testFont", font);
 
             Obj("HomingMissileDebugger", null, typeof(HomingMissileDebugger));
-            // The skill tree's manager belongs to the menus' part; a scene without it gets a plain one.
-            if (parts.Player.GetComponent<SkillTreeManager>() == null)
-                Set(parts.Player.AddComponent<SkillTreeManager>(), "allSkillNodes", new List<SkillNodeData>
-                {
-                    EngineHost.Asset<SkillNodeData>("BlindajeI", n =>
-                    {
-                        n.nodeID = "blindaje_1";
-                        n.nodeName = "Blindaje I";
-                        n.description = "+10 de vida máxima";
-                        n.branch = SkillBranch.Survival;
-                        n.statToModify = StatType.MaxHealth;
-                        n.modificationValue = 10f;
-                    }),
-                });
         }
 
         /// <summary>A layer of clouds: the manager, with one cloud prefab, spawns and recycles them.</summary>
@@ -98,29 +83,6 @@ namespace Play
                 "baseSortingOrder", sortingOrder,
                 "minAlpha", minAlpha,
                 "maxAlpha", maxAlpha);
-        }
-
-        /// <summary>The dive-bomber that the tutorial points at: a wave of its own after the others, when the waves have none.</summary>
-        static void DiveBombWave(Parts parts)
-        {
-            var waves = Serialized<List<WaveData>>(parts.Spawner, "waves");
-            if (waves.Exists(w => w.spawnActions.Exists(a => a.enemyPrefab != null && a.enemyPrefab.GetComponent<DiveBombMovement>() != null))) return;
-            EnemyData data = EngineHost.Asset<EnemyData>("DiveBomber", d =>
-            {
-                d.enemyName = "DiveBomber";
-                d.baseMaxHealth = 10f;
-                d.baseContactDamage = 15f;
-                d.experienceValue = 15;
-            });
-            data.enemyPrefab = EngineHost.Prefab("DiveBomber", enemy =>
-            {
-                Physical(enemy, 0.4f, false, false, "Enemy", "Enemy");
-                Set(enemy.AddComponent<EnemyHealth>(), "enemyData", data);
-                enemy.AddComponent<SmoothMovementController>();
-                enemy.AddComponent<SmoothRotationController>();
-                enemy.AddComponent<DiveBombMovement>();
-            });
-            waves.Add(EngineHost.Asset<WaveData>("Embestida", w => w.spawnActions.Add(new SpawnAction { enemyPrefab = data.enemyPrefab, count = 1, delayBeforeAction = 0.5f })));
         }
     }
 }

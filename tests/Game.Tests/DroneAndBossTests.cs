@@ -30,6 +30,14 @@ namespace Game.Tests
             return done();
         }
 
+        /// <summary>One frame, every enemy of the waves shot down as it comes (the boss is not one of them) and the power-ups they drop left alone.</summary>
+        private static void ShootDownTheWaves()
+        {
+            foreach (GameObject enemy in EnemySpawner.Instance.ActiveEnemies.ToList()) enemy.GetComponent<EnemyHealth>().TakeDamage(1000f);
+            foreach (PowerUpPickup pickup in EngineHost.FindAll<PowerUpPickup>().ToList()) UnityEngine.Object.Destroy(pickup.gameObject);
+            EngineHost.Frame();
+        }
+
         public static bool Logged(string fragment) => EngineHost.Log.Any(l => l.message.Contains(fragment));
 
         public static int Count(string name) => EngineHost.SceneObjects().Count(go => go.name == name);
@@ -44,7 +52,7 @@ namespace Game.Tests
         /// abilities it used.</summary>
         public static HashSet<string> BeatTheGuardian(Action atTheFirstParry = null)
         {
-            Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<BossController>() != null, 150f));
+            Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<BossController>() != null, 150f, ShootDownTheWaves));
             BossController boss = UnityEngine.Object.FindObjectOfType<BossController>();
             Transform player = UnityEngine.Object.FindObjectOfType<PlayerMovement>().transform;
             var used = new HashSet<string>();
@@ -58,7 +66,9 @@ namespace Game.Tests
                     if (line.Contains("for dive")) diveStart = Time.time;
                     if (line.Contains("StunnedByPlayer") && ++parries == 1) atTheFirstParry?.Invoke();
                 }
-                if (boss == null) { EngineHost.Frame(); return; }
+                if (boss == null) { ShootDownTheWaves(); return; }
+                foreach (GameObject enemy in EnemySpawner.Instance.ActiveEnemies.ToList()) enemy.GetComponent<EnemyHealth>().TakeDamage(1000f);
+                foreach (PowerUpPickup pickup in EngineHost.FindAll<PowerUpPickup>().ToList()) UnityEngine.Object.Destroy(pickup.gameObject);
                 used.Add(boss.CurrentlyExecutingAbility?.abilityName);
                 Vector3 to = boss.transform.position - player.position;
                 if (diveStart >= 0f && Time.time - diveStart >= 0.1f)

@@ -15,12 +15,13 @@ namespace Game.Tests
         protected static List<GameObject> Enemies => Find<EnemySpawner>().ActiveEnemies.ToList();
         protected static int Pref(string key) => PlayerPrefs.GetInt(key, 0);
 
-        /// <summary>Runs frames until the condition holds (fails after the given game seconds).</summary>
+        /// <summary>Runs frames until the condition holds (fails after the given game seconds); a tutorial popup is answered with a key, as a player would.</summary>
         protected static void RunUntil(Func<bool> done, float seconds, string what)
         {
             for (float t = 0f; !done(); t += EngineHost.FrameTime)
             {
                 Assert.True(t < seconds, "never: " + what);
+                if (Play.Commands.Find("TutorialText") != null) EngineHost.HoldKey(KeyCode.Space);
                 EngineHost.Frame();
             }
         }
