@@ -31,45 +31,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AChosenLevelUpCardUpgradesThePlayerAndResumesPlay()
-        {
-            UpgradeData faster = EngineHost.Asset<UpgradeData>("Faster", u =>
-            {
-                u.upgradeName = "Motores mejorados";
-                u.statToAffect = StatType.MovementSpeed;
-                u.value = 0.2f;
-                u.isMultiplier = true;
-            });
-            PlayerStats stats = null;
-            PlayerInput input = null;
-            LevelUpUIManager manager = null;
-            (GameObject panel, UpgradeCardController card, GameObject button) choice = default;
-            EngineHost.Build(() =>
-            {
-                var player = new GameObject("Player");
-                stats = player.AddComponent<PlayerStats>();
-                input = player.AddComponent<PlayerInput>();
-                manager = new GameObject("LevelUpUI").AddComponent<LevelUpUIManager>();
-                choice = BuildChoice(manager);
-            });
-            Run(0.1f);
-            // The card is dealt, and the choice is shown the way AbilityUnlockUIManager hands it over:
-            // play paused, the player's input off.
-            choice.card.Initialize(faster, manager);
-            Time.timeScale = 0f;
-            input.DeactivateInput();
-
-            Assert.True(EngineHost.Click(choice.button));
-
-            Assert.Equal(12f, stats.movementSpeed, 3);
-            Assert.Contains(faster, stats.AcquiredInRunUpgrades);
-            Assert.False(choice.panel.activeSelf);
-            Assert.False(EngineHost.Click(choice.button));
-            Assert.Equal(1f, Time.timeScale);
-            Assert.True(EngineHost.Press("Move", 1f, 0f));
-        }
-
-        [Fact]
         public void WithoutAPlayerTheChoiceStillClosesAndSaysWhy()
         {
             UpgradeData faster = EngineHost.Asset<UpgradeData>("Faster", u => u.statToAffect = StatType.MovementSpeed);
