@@ -1,4 +1,4 @@
-// SampleScene: the camera, the event system and the run's managers.
+// The start's SampleScene: the camera, the event system and the run's managers.
 using System.Collections.Generic;
 using UnityEngine;
 using static Play.Build;

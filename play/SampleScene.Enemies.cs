@@ -1,4 +1,4 @@
-// SampleScene: the enemies (their data, prefabs and shots, one prefab per kind of movement) and the
+// The start's SampleScene: the enemies (their data, prefabs and shots, one prefab per kind of movement) and the
 // waves of the spawner and the difficulty director.
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// SampleScene: the homing mines (dropped by the MineLayer enemy), the falling obstacles, and on the
+// The start's SampleScene: the homing mines (dropped by the MineLayer enemy), the falling obstacles, and on the
 // player what meets them: the deflect (PlayerMineBatter and its DeflectTrigger) and the power-ups
 // (PlayerPowerUpManager with the shield and its HUD).
 using System.Collections.Generic;

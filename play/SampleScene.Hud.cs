@@ -1,4 +1,4 @@
-// SampleScene: the HUD canvas (score, level and XP, combo, saved currencies).
+// The start's SampleScene: the HUD canvas (score, level and XP, combo, saved currencies).
 using UnityEngine;
 using UnityEngine.UI;
 using static Play.Build;

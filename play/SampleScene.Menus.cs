@@ -1,4 +1,4 @@
-// SampleScene: the run's menus: the pause menu with the in-run store, the skill tree (its manager on
+// The start's SampleScene: the run's menus: the pause menu with the in-run store, the skill tree (its manager on
 // the player, its nodes' data), the level-up card choice and the ability-unlock panel.
 using System.Collections.Generic;
 using TMPro;

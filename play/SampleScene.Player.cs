@@ -1,4 +1,4 @@
-// SampleScene: the player's ship (movement, machine gun, health, stats, progression) and its shot.
+// The start's SampleScene: the player's ship (movement, machine gun, health, stats, progression) and its shot.
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;

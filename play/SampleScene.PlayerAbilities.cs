@@ -1,4 +1,4 @@
-// SampleScene: the player's abilities beyond moving and the machine gun: the dash (ghost,
+// The start's SampleScene: the player's abilities beyond moving and the machine gun: the dash (ghost,
 // afterimages, effects), lock-on, the plasma shot and its charge bar, the homing missiles, the
 // special slash, the wing counter-attack and the phase shift, and the touch controls (virtual
 // joystick and swipe).

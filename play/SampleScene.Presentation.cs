@@ -1,4 +1,4 @@
-// SampleScene: presentation and tools. The background (cloud layers, particles following the
+// The start's SampleScene: presentation and tools. The background (cloud layers, particles following the
 // player) and feedback (wing trails, the hull's visual anchor) (J21); the audio and music managers
 // with the options buttons that call them (J22); the tutorial popup (J23); the fonts (J24); the
 // debug tools (J25).

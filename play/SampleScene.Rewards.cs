@@ -1,4 +1,4 @@
-// SampleScene: what a kill gives (EnemyRewardSystem with its rewards and currency pickups), the
+// The start's SampleScene: what a kill gives (EnemyRewardSystem with its rewards and currency pickups), the
 // power-ups the enemies drop, and the damage numbers.
 using System.Collections.Generic;
 using TMPro;

@@ -1,4 +1,4 @@
-// The game's scenes, built in code as the editor's scene files would hold them.
+// The start's list of the game's scenes, built in code as the editor's scene files would hold them.
 using UnityEngine;
 
 namespace Play

@@ -62,7 +62,6 @@ namespace UnityEngine
             dt.localScl = st.localScl;
             if (st is RectTransform sr && dt is RectTransform dr)
             {
-                dr.anchoredPositionValue = sr.anchoredPositionValue;
                 dr.sizeDeltaValue = sr.sizeDeltaValue;
                 dr.pivotValue = sr.pivotValue;
             }

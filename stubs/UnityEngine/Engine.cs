@@ -19,7 +19,6 @@ namespace UnityEngine
         private static int buildingAsset;
 
         internal static bool BuildingAsset => buildingAsset > 0;
-        internal static bool Loading => loading > 0;
         internal static bool InFixedStep;
 
         internal static void RegisterGameObject(GameObject go)

@@ -172,11 +172,9 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
-        internal Vector2 anchoredPositionValue;
         internal Vector2 sizeDeltaValue = new Vector2(100f, 100f);
         internal Vector2 pivotValue = new Vector2(0.5f, 0.5f);
 
-        internal Vector2 anchoredPosition { get => anchoredPositionValue; set => anchoredPositionValue = value; }
         internal Vector2 sizeDelta { get => sizeDeltaValue; set => sizeDeltaValue = value; }
 
         public Rect rect => new Rect(-pivotValue.x * sizeDeltaValue.x, -pivotValue.y * sizeDeltaValue.y, sizeDeltaValue.x, sizeDeltaValue.y);
