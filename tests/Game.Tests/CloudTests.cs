@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -11,9 +10,6 @@ namespace Game.Tests
         // The camera's view at the layer's depth: orthographic size 5 on a 1920 x 1080 screen.
         private const float Bottom = -5f, Top = 5f, Left = -16f / 9f * 5f, Right = 16f / 9f * 5f;
         private const float Speed = 2f;
-
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         /// <summary>A cloud layer as a scene holds it: the main camera and a manager with a cloud prefab one unit high.</summary>
         private static CloudLayerManager BuildLayer(int clouds)
@@ -31,12 +27,12 @@ namespace Game.Tests
                 camera.AddComponent<Camera>();
                 camera.transform.position = new Vector3(0f, 0f, -10f);
                 layer = new GameObject("CloudLayer").AddComponent<CloudLayerManager>();
-                Set(layer, "cloudPrefabs", new List<GameObject> { prefab });
-                Set(layer, "numberOfClouds", clouds);
-                Set(layer, "minScrollSpeed", Speed);
-                Set(layer, "maxScrollSpeed", Speed);
-                Set(layer, "minScale", 1f);
-                Set(layer, "maxScale", 1f);
+                Play.Build.Set(layer, "cloudPrefabs", new List<GameObject> { prefab });
+                Play.Build.Set(layer, "numberOfClouds", clouds);
+                Play.Build.Set(layer, "minScrollSpeed", Speed);
+                Play.Build.Set(layer, "maxScrollSpeed", Speed);
+                Play.Build.Set(layer, "minScale", 1f);
+                Play.Build.Set(layer, "maxScale", 1f);
             });
             return layer;
         }
@@ -91,10 +87,10 @@ namespace Game.Tests
             cloud.transform.position = new Vector3(0f, Bottom - 0.4f, cloud.transform.position.z);
 
             // The layer's settings change while the cloud is still partly in view.
-            Set(layer, "minScale", 3f);
-            Set(layer, "maxScale", 3f);
-            Set(layer, "minScrollSpeed", 6f);
-            Set(layer, "maxScrollSpeed", 6f);
+            Play.Build.Set(layer, "minScale", 3f);
+            Play.Build.Set(layer, "maxScale", 3f);
+            Play.Build.Set(layer, "minScrollSpeed", 6f);
+            Play.Build.Set(layer, "maxScrollSpeed", 6f);
             Run(0.1f);
 
             // Three times larger, it re-enters one and a half units above the top, and falls at the new speed.

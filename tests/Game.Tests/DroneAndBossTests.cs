@@ -18,12 +18,8 @@ namespace Game.Tests
         {
             for (float end = Time.time + maxSeconds; Time.time < end && !done();)
             {
-                GameObject popup = EngineHost.Find("TutorialText");
-                if (popup != null)
-                {
-                    Popups.Add(popup.GetComponent<UnityEngine.UI.Text>().text);
-                    EngineHost.HoldKey(KeyCode.Space);
-                }
+                string popup = GameTest.AnswerTutorialPopup();
+                if (popup != null) Popups.Add(popup);
                 if (eachFrame != null) eachFrame();
                 else EngineHost.Frame();
             }
@@ -37,8 +33,6 @@ namespace Game.Tests
             foreach (PowerUpPickup pickup in EngineHost.FindAll<PowerUpPickup>().ToList()) UnityEngine.Object.Destroy(pickup.gameObject);
             EngineHost.Frame();
         }
-
-        public static bool Logged(string fragment) => EngineHost.Log.Any(l => l.message.Contains(fragment));
 
         public static int Count(string name) => EngineHost.SceneObjects().Count(go => go.name == name);
 
@@ -58,7 +52,7 @@ namespace Game.Tests
             var used = new HashSet<string>();
             int read = EngineHost.Log.Count, moving = 0, parries = 0;
             float diveStart = -1f;
-            Until(() => Logged("Boss sequence complete"), 90f, () =>
+            Until(() => GameTest.Logged("Boss sequence complete"), 90f, () =>
             {
                 for (; read < EngineHost.Log.Count; read++)
                 {
@@ -85,7 +79,7 @@ namespace Game.Tests
                 moving = move;
             });
             if (moving != 0) Input("release Move");
-            Assert.True(Logged("Boss sequence complete"));
+            Assert.True(GameTest.Logged("Boss sequence complete"));
             Assert.True(parries > 0);
             return used;
         }

@@ -37,11 +37,20 @@ namespace Game.Tests
             File.WriteAllLines(Path.Combine(DataDir, "playerprefs.txt"), prefs.Select(p => p.key + "\t" + p.value));
         }
 
+        /// <summary>A tutorial popup on screen is answered with a key, as a player does; returns its message, if any.</summary>
+        internal static string AnswerTutorialPopup()
+        {
+            GameObject popup = EngineHost.Find("TutorialText");
+            if (popup == null) return null;
+            EngineHost.HoldKey(KeyCode.Space);
+            return popup.GetComponent<UnityEngine.UI.Text>().text;
+        }
+
         protected static T Find<T>() where T : UnityEngine.Object => EngineHost.FindAll<T>().FirstOrDefault();
 
         protected static void Run(float seconds) => EngineHost.Run(seconds);
 
-        protected static bool Logged(string fragment) => EngineHost.Log.Any(l => l.message.Contains(fragment));
+        protected internal static bool Logged(string fragment) => EngineHost.Log.Any(l => l.message.Contains(fragment));
 
         public void Dispose()
         {

@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -23,8 +22,7 @@ namespace Game.Tests
                 go.AddComponent<CircleCollider2D>().isTrigger = true;
                 go.AddComponent<Rigidbody2D>().isKinematic = true;
                 HomingMissile prefabMissile = go.AddComponent<HomingMissile>();
-                typeof(HomingMissile).GetField("hitLayers", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .SetValue(prefabMissile, (LayerMask)(1 << LayerMask.NameToLayer("HomingMine")));
+                Play.Build.Set(prefabMissile, "hitLayers", (LayerMask)(1 << LayerMask.NameToLayer("HomingMine")));
             });
             HomingMine target = null;
             EngineHost.Build(() =>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
@@ -13,20 +12,17 @@ namespace Game.Tests
     /// </summary>
     public class PlayerUpgradeTests : GameTest
     {
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-
         /// <summary>A level-up panel holding one card whose button is set in the inspector.</summary>
         private static (GameObject panel, UpgradeCardController card, GameObject button) BuildChoice(LevelUpUIManager manager)
         {
             var panel = new GameObject("LevelUpPanel");
-            Set(manager, "levelUpPanel", panel);
+            Play.Build.Set(manager, "levelUpPanel", panel);
             var cardObject = new GameObject("UpgradeCard");
             cardObject.transform.SetParent(panel.transform, false);
             UpgradeCardController card = cardObject.AddComponent<UpgradeCardController>();
             var button = new GameObject("SelectButton");
             button.transform.SetParent(cardObject.transform, false);
-            Set(card, "selectButton", button.AddComponent<Button>());
+            Play.Build.Set(card, "selectButton", button.AddComponent<Button>());
             return (panel, card, button);
         }
 
@@ -77,7 +73,7 @@ namespace Game.Tests
                 player.AddComponent<CircleCollider2D>();
                 player.AddComponent<PlayerVisualAttachments>();
                 player.AddComponent<PlayerHealth>();
-                Set(player.GetComponent<PlayerStats>(), "allPermanentUpgrades", new List<PermanentUpgradeData> { armour });
+                Play.Build.Set(player.GetComponent<PlayerStats>(), "allPermanentUpgrades", new List<PermanentUpgradeData> { armour });
                 anchor = new GameObject("WingAnchor").transform;
                 anchor.SetParent(player.transform, false);
                 anchor.localPosition = new Vector3(0.5f, -0.25f, 0f);

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;
@@ -14,16 +13,6 @@ namespace Game.Tests
     /// </summary>
     public class ProjectileHitTests : GameTest
     {
-        private static void Set(object target, string field, object value)
-        {
-            for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
-
         private static int Layer(string name) => LayerMask.NameToLayer(name);
 
         private static void MakeCamera()
@@ -54,7 +43,7 @@ namespace Game.Tests
             enemy.AddComponent<CircleCollider2D>();
             enemy.AddComponent<Rigidbody2D>().gravityScale = 0f;
             EnemyHealth health = enemy.AddComponent<EnemyHealth>();
-            Set(health, "maxHealth", 100f);
+            Play.Build.Set(health, "maxHealth", 100f);
             return health;
         }
 
@@ -89,8 +78,8 @@ namespace Game.Tests
                 var enemy = new GameObject("Turret");
                 enemy.transform.position = new Vector3(4f, 3f, 0f);
                 shooter = enemy.AddComponent<MultiProjectileShooter>();
-                Set(shooter, "projectilePrefabs", new List<GameObject> { shot });
-                Set(shooter, "initialDelay", 0.1f);
+                Play.Build.Set(shooter, "projectilePrefabs", new List<GameObject> { shot });
+                Play.Build.Set(shooter, "initialDelay", 0.1f);
             });
 
             // The turret's own transform is its fire point, facing up, away from the player.
@@ -136,7 +125,7 @@ namespace Game.Tests
                 collider.isTrigger = true;
                 collider.radius = 0.3f;
                 go.AddComponent<Rigidbody2D>().isKinematic = true;
-                Set(go.AddComponent<Projectile>(), "hitLayers", (LayerMask)(1 << Layer("Enemy")));
+                Play.Build.Set(go.AddComponent<Projectile>(), "hitLayers", (LayerMask)(1 << Layer("Enemy")));
             });
             GameObject player = null;
             EnemyHealth enemy = null;
@@ -149,8 +138,8 @@ namespace Game.Tests
                 var firePoint = new GameObject("PlasmaFirePoint").transform;
                 firePoint.SetParent(player.transform, false);
                 firePoint.localPosition = new Vector3(0f, 0.6f, 0f);
-                Set(shooting, "plasmaGunFirePoint", firePoint);
-                Set(shooting, "plasmaProjectilePrefab", plasma);
+                Play.Build.Set(shooting, "plasmaGunFirePoint", firePoint);
+                Play.Build.Set(shooting, "plasmaProjectilePrefab", plasma);
                 enemy = MakeEnemy("Enemy", new Vector3(0f, 3f, 0f));
             });
             // As the plasma gun upgrade leaves it at the start of a run.
@@ -175,7 +164,7 @@ namespace Game.Tests
                 go.tag = "PlayerPlasma";
                 go.AddComponent<CircleCollider2D>().isTrigger = true;
                 go.AddComponent<Rigidbody2D>().isKinematic = true;
-                Set(go.AddComponent<Projectile>(), "hitLayers", (LayerMask)(1 << Layer("Enemy")));
+                Play.Build.Set(go.AddComponent<Projectile>(), "hitLayers", (LayerMask)(1 << Layer("Enemy")));
             });
             GameObject laserPrefab = ShotPrefab<BossLaserProjectile>("BossLaser", "BossProjectile", "EnemyProjectile");
             PlayerHealth player = null;
@@ -189,7 +178,7 @@ namespace Game.Tests
                 bossObject.AddComponent<CircleCollider2D>();
                 bossObject.AddComponent<Rigidbody2D>().gravityScale = 0f;
                 boss = bossObject.AddComponent<BossHealth>();
-                Set(boss, "deflectedProjectilePrefab", laserPrefab);
+                Play.Build.Set(boss, "deflectedProjectilePrefab", laserPrefab);
             });
             // Past BossHealth's deflection cooldown (0.5 s from the start).
             Run(0.6f);

@@ -21,7 +21,7 @@ namespace Game.Tests
             for (float t = 0f; !done(); t += EngineHost.FrameTime)
             {
                 Assert.True(t < seconds, "never: " + what);
-                if (Play.Commands.Find("TutorialText") != null) EngineHost.HoldKey(KeyCode.Space);
+                AnswerTutorialPopup();
                 EngineHost.Frame();
             }
         }
