@@ -44,14 +44,21 @@ namespace Play
             return cost;
         }
 
-        private static PermanentUpgradeData StatUpgrade(string id, string name, StatType stat, float value, bool multiplier, string description, params int[] goldPerLevel) =>
+        /// <summary>A permanent upgrade's asset: its id, card texts, blank icon and type, then what fill adds.</summary>
+        private static PermanentUpgradeData Upgrade(string id, string name, string description, PermanentUpgradeType type, System.Action<PermanentUpgradeData> fill) =>
             EngineHost.Asset<PermanentUpgradeData>(id, u =>
             {
                 u.upgradeID = id;
                 u.upgradeName = name;
                 u.description = description;
                 u.icon = BlankSprite;
-                u.upgradeType = PermanentUpgradeType.StatBoost;
+                u.upgradeType = type;
+                fill(u);
+            });
+
+        private static PermanentUpgradeData StatUpgrade(string id, string name, StatType stat, float value, bool multiplier, string description, params int[] goldPerLevel) =>
+            Upgrade(id, name, description, PermanentUpgradeType.StatBoost, u =>
+            {
                 u.statToAffect = stat;
                 u.isMultiplier = multiplier;
                 for (int i = 0; i < goldPerLevel.Length; i++)
@@ -59,26 +66,16 @@ namespace Play
             });
 
         private static PermanentUpgradeData AbilityUpgrade(string id, string name, AbilityType ability, string description, CurrencyCollection cost) =>
-            EngineHost.Asset<PermanentUpgradeData>(id, u =>
+            Upgrade(id, name, description, PermanentUpgradeType.AbilityUnlock, u =>
             {
-                u.upgradeID = id;
-                u.upgradeName = name;
-                u.description = description;
-                u.icon = BlankSprite;
-                u.upgradeType = PermanentUpgradeType.AbilityUnlock;
                 u.abilityToUnlock = ability;
                 u.levels.Add(new UpgradeLevel { level = 1, cost = cost, levelUpgradeType = PermanentUpgradeType.AbilityUnlock, abilityToUnlock = ability, levelDescription = description });
             });
 
         /// <summary>The drone companion system: its level is the number of the drone level (PlayerStats.ApplyDroneSystemUpgrade).</summary>
         private static PermanentUpgradeData DroneUpgrade() =>
-            EngineHost.Asset<PermanentUpgradeData>("drone_companion_system", u =>
+            Upgrade("drone_companion_system", "Drones Compañeros", "Drones que orbitan y atacan con láser", PermanentUpgradeType.AbilityUnlock, u =>
             {
-                u.upgradeID = "drone_companion_system";
-                u.upgradeName = "Drones Compañeros";
-                u.description = "Drones que orbitan y atacan con láser";
-                u.icon = BlankSprite;
-                u.upgradeType = PermanentUpgradeType.AbilityUnlock;
                 u.abilityToUnlock = AbilityType.DroneCompanion;
                 for (int level = 1; level <= 4; level++)
                     u.levels.Add(new UpgradeLevel { level = level, cost = Cost(200 * level, crystals: 5 * level), levelUpgradeType = PermanentUpgradeType.AbilityUnlock, abilityToUnlock = AbilityType.DroneCompanion, effectValue = level, levelDescription = $"Drones nivel {level}" });

@@ -4,7 +4,6 @@
 // effects clean themselves up with ChargeVFXAutoDestroy.
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 using static Play.Build;
 
 namespace Play
@@ -93,7 +92,7 @@ namespace Play
                     "bossData", data,
                     "canBeKnockedBack", false,
                     "bossExplosionSound", AudioClip.Create("BossExplosion", 1.5f),
-                    "healthBarPrefab", BossHealthBarPrefab(),
+                    "healthBarPrefab", WorldHealthBarPrefab("BossHealthBar"),
                     "currencyPickupPrefab", BossGoldPrefab());
                 go.AddComponent<BossFloatingAnimation>();
             });
@@ -115,13 +114,6 @@ namespace Play
         {
             vfx.AddComponent<ParticleSystem>();
             vfx.AddComponent<ChargeVFXAutoDestroy>().maxLifetime = lifetime;
-        });
-
-        /// <summary>The boss's bar: a world-space canvas with the fill images, kept over the boss by BossHealth.</summary>
-        static GameObject BossHealthBarPrefab() => EngineHost.Prefab("BossHealthBar", bar =>
-        {
-            bar.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
-            Set(bar.AddComponent<HealthBar>(), "healthBarFillImage", Image("BossHealthFill", bar.transform), "subHealthBarFillImage", Image("BossHealthSubFill", bar.transform));
         });
 
         /// <summary>The gold the boss drops (with no EnemyRewardSystem in the scene): drawn to the player when near.</summary>

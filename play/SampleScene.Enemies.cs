@@ -11,7 +11,7 @@ namespace Play
     {
         static void Enemies(Parts parts)
         {
-            GameObject healthBar = EnemyHealthBarPrefab();
+            GameObject healthBar = WorldHealthBarPrefab("EnemyHealthBar");
             GameObject shot = EnemyShotPrefab("EnemyShot", false);
             GameObject aimedShot = EnemyShotPrefab("EnemyAimedShot", true);
             GameObject heavyShot = EnemyShotPrefab("EnemyHeavyShot", true, 5f, 20f);
@@ -141,12 +141,11 @@ namespace Play
                 behaviour(enemy);
             });
 
-        /// <summary>An enemy's health bar: a world-space canvas with the fill images.</summary>
-        static GameObject EnemyHealthBarPrefab() => EngineHost.Prefab("EnemyHealthBar", bar =>
+        /// <summary>An enemy's or the boss's health bar: a world-space canvas with the fill images, kept over it by its health script.</summary>
+        static GameObject WorldHealthBarPrefab(string name) => EngineHost.Prefab(name, bar =>
         {
             bar.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
-            var healthBar = bar.AddComponent<HealthBar>();
-            Set(healthBar, "healthBarFillImage", Image("Fill", bar.transform), "subHealthBarFillImage", Image("SubFill", bar.transform));
+            HealthBarOn(bar);
         });
 
         /// <summary>An enemy shot, straight or aimed at the player: a trigger on a kinematic body on the EnemyProjectile layer,

@@ -1,7 +1,6 @@
 // The start's SampleScene: the player's ship (movement, machine gun, health, stats, progression) and its shot.
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.UI;
 using static Play.Build;
 
 namespace Play
@@ -33,11 +32,7 @@ namespace Play
                 "hitLayers", Mask("Enemy", "HomingMine", "BossDive", "BossPhasing"),
                 "machineGunProjectilePrefab", MachineGunBulletPrefab());
 
-            GameObject bar = Ui("PlayerHealthBar", parts.Hud.transform);
-            Image fill = Image("PlayerHealthFill", bar.transform);
-            var healthBar = bar.AddComponent<HealthBar>();
-            Set(healthBar, "healthBarFillImage", fill, "subHealthBarFillImage", Image("PlayerHealthSubFill", bar.transform));
-            Set(health, "playerHealthBarInstance", healthBar);
+            Set(health, "playerHealthBarInstance", HealthBarOn(Ui("PlayerHealthBar", parts.Hud.transform)));
         }
 
         /// <summary>The machine gun's bullet: a small trigger on a kinematic body, moved by its velocity.</summary>
