@@ -41,12 +41,13 @@ namespace UnityEngine
                 if (!go.isDestroyed) yield return go;
         }
 
-        internal static IEnumerable<Object> FindObjects(Type type)
+        /// <summary>The scene's objects and components of that type, on active objects unless includeInactive.</summary>
+        internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive = false)
         {
             foreach (GameObject go in SceneObjects())
             {
-                if (!go.activeInHierarchy) continue;
-                if (type == typeof(GameObject)) { yield return go; continue; }
+                if (!includeInactive && !go.activeInHierarchy) continue;
+                if (type.IsInstanceOfType(go)) yield return go;
                 foreach (Component c in go.components.ToArray())
                     if (!c.isDestroyed && type.IsInstanceOfType(c)) yield return c;
             }

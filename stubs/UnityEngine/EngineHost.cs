@@ -100,7 +100,9 @@ namespace UnityEngine
             {
                 var go = new GameObject(name);
                 build?.Invoke(go);
-                foreach (Component c in go.GetComponentsInChildrenAll()) Cloner.Normalize(c);
+                var components = new List<Component>();
+                go.CollectInChildren(components, true);
+                foreach (Component c in components) Cloner.Normalize(c);
                 return go;
             }
             finally { Engine.EndAsset(); }
@@ -194,24 +196,6 @@ namespace UnityEngine
         internal static IEnumerable<GameObject> SceneObjects() => Engine.SceneObjects();
 
         /// <summary>The live scene objects or components of that type, active or not.</summary>
-        internal static IEnumerable<T> FindAll<T>() where T : Object
-        {
-            foreach (GameObject go in Engine.SceneObjects())
-            {
-                if (go is T g) yield return g;
-                foreach (Component c in go.components.ToArray())
-                    if (c is T t && !c.isDestroyed) yield return t;
-            }
-        }
-    }
-
-    internal static class GameObjectHostExtensions
-    {
-        internal static List<Component> GetComponentsInChildrenAll(this GameObject go)
-        {
-            var list = new List<Component>();
-            go.CollectInChildren(list, true);
-            return list;
-        }
+        internal static IEnumerable<T> FindAll<T>() where T : Object => Engine.FindObjects(typeof(T), true).Cast<T>();
     }
 }

@@ -235,11 +235,7 @@ namespace UnityEngine
             var found = new List<T>();
             foreach (Object asset in Engine.Assets) if (asset is T t && !asset.isDestroyed) found.Add(t);
             foreach (Object asset in registered.Values) if (asset is T t && !asset.isDestroyed && !found.Contains(t)) found.Add(t);
-            foreach (GameObject go in Engine.SceneObjects())
-            {
-                if (go is T g) found.Add(g);
-                foreach (Component c in go.components) if (c is T t && !c.isDestroyed) found.Add(t);
-            }
+            found.AddRange(Engine.FindObjects(typeof(T), true).Cast<T>());
             return found.ToArray();
         }
     }
