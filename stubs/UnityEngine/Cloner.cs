@@ -24,10 +24,7 @@ namespace UnityEngine
                 var copy = (ScriptableObject)Activator.CreateInstance(so.GetType(), true);
                 CopyFields(so, copy, new Dictionary<Object, Object>());
                 copy.name = so.name + "(Clone)";
-                Engine.RegisterAsset(copy);
-                Messages.Call(copy, "Awake");
-                Messages.Call(copy, "OnEnable");
-                return copy;
+                return ScriptableObject.Wake(copy);
             }
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
             if (source == null) throw new ArgumentException("Instantiate of " + original.GetType().Name + " is not supported");

@@ -83,9 +83,12 @@ namespace UnityEngine
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
 
-        internal static ScriptableObject CreateInstance(Type type)
+        internal static ScriptableObject CreateInstance(Type type) =>
+            Wake((ScriptableObject)Activator.CreateInstance(type, true));
+
+        /// <summary>A new instance (made or copied) joins the loaded assets and gets Awake and OnEnable.</summary>
+        internal static ScriptableObject Wake(ScriptableObject instance)
         {
-            var instance = (ScriptableObject)Activator.CreateInstance(type, true);
             Engine.RegisterAsset(instance);
             Messages.Call(instance, "Awake");
             Messages.Call(instance, "OnEnable");
