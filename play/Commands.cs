@@ -44,7 +44,7 @@ namespace Play
                     if (!handled) return Error(line, "nothing there takes a click");
                     break;
                 case "pointer":
-                    if (words.Length != 5 || !(words[1] is "down" or "drag" or "up")) return Error(line, "pointer down|drag|up Name x y");
+                    if (words.Length != 5 || !(words[1] is "down" or "drag" or "up" or "enter" or "exit")) return Error(line, "pointer down|drag|up|enter|exit Name x y");
                     GameObject touched = Find(words[2]);
                     if (touched == null) return Error(line, $"no active object named '{words[2]}'");
                     bool took = EngineHost.PointerEvent(touched, words[1], new Vector2(Number(words[3]), Number(words[4])));

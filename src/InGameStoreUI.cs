@@ -40,7 +40,7 @@ public class InGameStoreUI : MonoBehaviour
 
         if (descriptionPanel != null)
         {
-            descriptionText = descriptionPanel.GetComponentInChildren<TextMeshProUGUI>();
+            descriptionText = descriptionPanel.GetComponentInChildren<TextMeshProUGUI>(true);
             if (descriptionText == null)
             {
                 Debug.LogError("InGameStoreUI: El 'descriptionPanel' no tiene un componente TextMeshProUGUI en sus hijos.", descriptionPanel);

@@ -172,38 +172,47 @@ public class PlayerStats : MonoBehaviour
         
         foreach (var upgradeData in allPermanentUpgrades)
         {
-            int currentLevel = MetaProgressionManager.Instance.GetUpgradeLevel(upgradeData.upgradeID);
-            
-            if (!upgradeData.HasLevels)
+            ApplyPermanentUpgrade(upgradeData);
+        }
+    }
+
+    /// <summary>
+    /// Applies one permanent upgrade on top of the current field values: its purchase, or every
+    /// level reached.
+    /// </summary>
+    public void ApplyPermanentUpgrade(PermanentUpgradeData upgradeData)
+    {
+        int currentLevel = MetaProgressionManager.Instance.GetUpgradeLevel(upgradeData.upgradeID);
+        
+        if (!upgradeData.HasLevels)
+        {
+            // Sistema tradicional de una sola compra
+            if (MetaProgressionManager.Instance.IsUpgradePurchased(upgradeData.upgradeID))
             {
-                // Sistema tradicional de una sola compra
-                if (MetaProgressionManager.Instance.IsUpgradePurchased(upgradeData.upgradeID))
-                {
-                    ApplyUpgradeEffect(upgradeData, upgradeData.upgradeType, upgradeData.value,
-                                       upgradeData.statToAffect, upgradeData.isMultiplier,
-                                       upgradeData.abilityToUnlock);
-                    AttachVisualIfExists(upgradeData);
-                }
+                ApplyUpgradeEffect(upgradeData, upgradeData.upgradeType, upgradeData.value,
+                                   upgradeData.statToAffect, upgradeData.isMultiplier,
+                                   upgradeData.abilityToUnlock);
+                AttachVisualIfExists(upgradeData);
             }
-            else
+        }
+        else
+        {
+            // Nuevo sistema por niveles - aplicar TODOS los niveles alcanzados
+            for (int i = 1; i <= currentLevel; i++)
             {
-                // Nuevo sistema por niveles - aplicar TODOS los niveles alcanzados
-                for (int i = 1; i <= currentLevel; i++)
-                {
-                    PermanentUpgradeType effectType = upgradeData.GetEffectTypeForLevel(i);
-                    float effectValue = upgradeData.GetEffectValueForLevel(i);
-                    StatType statType = upgradeData.GetStatTypeForLevel(i);
-                    bool isMultiplier = upgradeData.GetIsMultiplierForLevel(i);
-                    AbilityType abilityType = upgradeData.GetAbilityTypeForLevel(i);
-                    
-                    ApplyUpgradeEffect(upgradeData, effectType, effectValue, statType, isMultiplier, abilityType);
-                }
+                PermanentUpgradeType effectType = upgradeData.GetEffectTypeForLevel(i);
+                float effectValue = upgradeData.GetEffectValueForLevel(i);
+                StatType statType = upgradeData.GetStatTypeForLevel(i);
+                bool isMultiplier = upgradeData.GetIsMultiplierForLevel(i);
+                AbilityType abilityType = upgradeData.GetAbilityTypeForLevel(i);
                 
-                // Adjuntar visual si tiene al menos el nivel 1
-                if (currentLevel > 0)
-                {
-                    AttachVisualIfExists(upgradeData);
-                }
+                ApplyUpgradeEffect(upgradeData, effectType, effectValue, statType, isMultiplier, abilityType);
+            }
+            
+            // Adjuntar visual si tiene al menos el nivel 1
+            if (currentLevel > 0)
+            {
+                AttachVisualIfExists(upgradeData);
             }
         }
     }

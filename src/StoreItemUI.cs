@@ -105,11 +105,11 @@ public class StoreItemUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
             return;
         }
 
-        // Currency is spent before the upgrade is recorded. If the spend fails, nothing is
-        // recorded and no stats are reapplied.
-        if (gameManager.SpendCurrency(upgradeData.cost))
+        // An upgrade with levels is paid by PurchaseUpgrade itself; one without levels is paid
+        // here first. If the purchase fails, no stats are applied.
+        if ((upgradeData.HasLevels || gameManager.SpendCurrency(upgradeData.cost))
+            && metaProgressionManager.PurchaseUpgrade(upgradeData))
         {
-            metaProgressionManager.PurchaseUpgrade(upgradeData);
             Debug.Log($"Mejora '{upgradeData.upgradeName}' comprada con éxito.");
 
             // --- REFRESCAR INMEDIATO --- 
@@ -117,7 +117,7 @@ public class StoreItemUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
             PlayerStats playerStats = FindObjectOfType<PlayerStats>();
             if (playerStats != null)
             {
-                playerStats.ApplyPermanentUpgrades();
+                playerStats.ApplyPermanentUpgrade(upgradeData);
             }
             // This call passes true and rebuilds the store right after a purchase, so the other
             // cards can update their affordability against the new balance.

@@ -139,7 +139,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponentOfType(typeof(T));
 
-        internal T GetComponentInChildren<T>(bool includeInactive)
+        public T GetComponentInChildren<T>(bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy && !isAsset) return default;
             object own = GetComponentOfType(typeof(T));

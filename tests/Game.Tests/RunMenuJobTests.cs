@@ -94,9 +94,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PauseStopsTimeAndInputAndItsStoreBuysUpgradesUntilResumeOrTheMenu()
+        public void PauseStopsTimeAndInputAndItsStoreChargesOnceAppliesOnlyThePurchaseAndDescribesItsItems()
         {
-            PlayerStats stats = StartRun(("Currency_Gold", 400));
+            PlayerStats stats = StartRun(("Currency_Gold", 230), ("UpgradeLevel_Max_Health", 1));
 
             Do("press Pause");
             Assert.Equal(0f, Time.timeScale);
@@ -104,22 +104,28 @@ namespace Game.Tests
             Assert.Equal(9, EngineHost.FindAll<StoreItemUI>().Count());
             Assert.Equal(("Dash", "150"), (TextOf("ItemNameText#4"), TextOf("PriceText#4")));
 
+            // Each purchase is paid once and applies only itself: the saved health boost isn't applied again.
+            Do("click StoreItem(Clone)#2");
+            Assert.Equal((150, 11f, 120f), (PlayerPrefs.GetInt("Currency_Gold", 0), stats.movementSpeed, stats.maxHealth));
             Do("click StoreItem(Clone)#4");
-            Assert.Equal(1, PlayerPrefs.GetInt("UpgradeLevel_Dash_Unlock", 0));
-            Assert.True(stats.dashUnlocked);
-            int gold = PlayerPrefs.GetInt("Currency_Gold", 0);
-            Assert.True(gold <= 250);
+            Assert.Equal((1, 0), (PlayerPrefs.GetInt("UpgradeLevel_Dash_Unlock", 0), PlayerPrefs.GetInt("Currency_Gold", 0)));
+            Assert.Equal((true, 11f, 120f), (stats.dashUnlocked, stats.movementSpeed, stats.maxHealth));
 
             // The plasma gun costs 200: its item can't be bought.
             Do("click StoreItem(Clone)#5");
-            Assert.Equal((0, gold), (PlayerPrefs.GetInt("UpgradeLevel_Plasma_Gun_Unlock", 0), PlayerPrefs.GetInt("Currency_Gold", 0)));
+            Assert.Equal((0, 0), (PlayerPrefs.GetInt("UpgradeLevel_Plasma_Gun_Unlock", 0), PlayerPrefs.GetInt("Currency_Gold", 0)));
 
             Do("click ResumeButton");
             Assert.Equal(1f, Time.timeScale);
             Assert.Null(Commands.Find("StoreContainer"));
             Assert.Empty(Do("press Move 1 0"));
 
-            Do("press Pause", "click MainMenuButton");
+            Do("press Pause", "pointer enter StoreItem(Clone)#5 960 540");
+            Assert.Equal("Desbloquea el disparo cargado de plasma", TextOf("DescriptionText"));
+            Do("pointer exit StoreItem(Clone)#5 960 540");
+            Assert.Null(Commands.Find("DescriptionPanel"));
+
+            Do("click MainMenuButton");
             Assert.Equal(("MainMenu", 1f), (EngineHost.CurrentScene, Time.timeScale));
         }
 
