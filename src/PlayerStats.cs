@@ -234,7 +234,10 @@ public class PlayerStats : MonoBehaviour
             case PermanentUpgradeType.StatBoost:
                 // Any StatType without a case in GetStatReference, such as UpgradeChoices, throws
                 // ArgumentOutOfRangeException from here.
+                float maxHealthBefore = maxHealth;
                 ApplyStatChange(ref GetStatReference(statType), effectValue, isMultiplier);
+                // Sincronizar con PlayerHealth
+                if (playerHealth != null && maxHealth != maxHealthBefore) playerHealth.OnMaxHealthChanged(maxHealth - maxHealthBefore);
                 break;
                 
             case PermanentUpgradeType.AbilityUnlock:

@@ -135,7 +135,6 @@ namespace Game.Tests
             Saved(("UpgradeLevel_Dash_Unlock", 1), ("UpgradeLevel_Max_Health", 3));
             StartScene("SampleScene");
             LongRun.Popups.Clear();
-            float startHealth = Find<PlayerHealth>().CurrentHealth;
             bool stunned = false;
             float slowed = 1f, health = 0f;
             int score = 0, charges = 0, flashes = 0;
@@ -155,7 +154,7 @@ namespace Game.Tests
             Assert.True(Logged("entered Phase 2") && Logged("entered Phase 3"));
             Assert.Superset(new HashSet<string> { "Láser del Guardián", "Abanico del Guardián", "Picada del Guardián" }, used);
             // Its lasers hurt the ship; the first one brings the counter-attack's tutorial.
-            Assert.True(health < startHealth);
+            Assert.True(health < Find<PlayerStats>().maxHealth);
             Assert.Contains("¡Usa el DASH para contraatacar!", LongRun.Popups);
             // The parry: the boss stunned, the time slowed down.
             Assert.True(stunned);

@@ -112,7 +112,7 @@ namespace Game.Tests
             Run(0.1f);
 
             PlayerStats stats = Find<PlayerStats>();
-            Assert.Equal(140f, stats.maxHealth, 3);
+            Assert.Equal((140f, 140f), (stats.maxHealth, Find<PlayerHealth>().CurrentHealth));
             Assert.Equal(11f, stats.movementSpeed, 3);
             Assert.Equal(4.6f, stats.machineGunDamage.min, 3);
             Assert.True(stats.dashUnlocked && stats.plasmaGunUnlocked && stats.homingMissilesUnlocked && stats.counterAttackUnlocked && stats.specialAttackUnlocked);
