@@ -9,12 +9,13 @@ namespace UnityEngine
 {
     public class Component : Object
     {
-        [NonSerialized] private GameObject owner;
+        [NonSerialized] internal GameObject owner;
 
         internal void Attach(GameObject go) { owner = go; }
 
-        public GameObject gameObject => owner;
-        public Transform transform => owner?.transform;
+        // As in Unity, a destroyed component's object and transform can no longer be read.
+        public GameObject gameObject => isDestroyed ? throw new MissingReferenceException(this) : owner;
+        public Transform transform => isDestroyed ? throw new MissingReferenceException(this) : owner?.transform;
 
         public override string name
         {

@@ -220,8 +220,8 @@ namespace UnityEngine
                 behaviours.Remove(mb);
             }
             ComponentDestroyed?.Invoke(c);
-            c.isDestroyed = true;
             if (alone) c.gameObject.components.Remove(c);
+            c.isDestroyed = true;
         }
 
         /// <summary>Subsystems (physics) forget a component here.</summary>

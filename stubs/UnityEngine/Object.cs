@@ -101,6 +101,13 @@ namespace UnityEngine
         public UnityException(string message) : base(message) { }
     }
 
+    /// <summary>Thrown when a destroyed object is used as if it were still there.</summary>
+    public class MissingReferenceException : Exception
+    {
+        internal MissingReferenceException(Object destroyed)
+            : base($"The object of type '{destroyed.GetType().Name}' has been destroyed but you are still trying to access it.") { }
+    }
+
     public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 
     public enum Space { World = 0, Self = 1 }

@@ -309,7 +309,7 @@ namespace UnityEngine
         /// (disabled scripts too, as in Unity); an object that is gone or inactive gets nothing.</summary>
         private static void Send(Collider2D self, string message, object argument)
         {
-            GameObject own = self.gameObject;
+            GameObject own = self.owner;
             Rigidbody2D body = Object.IsAlive(self) ? self.attachedRigidbody : null;
             SendTo(own, message, argument);
             if (body != null && body.gameObject != own) SendTo(body.gameObject, message, argument);
