@@ -168,6 +168,8 @@ public class PauseManager : MonoBehaviour
             else
             {
                 playerInput.DeactivateInput();
+                // The pause action alone stays on, so the same key resumes the game.
+                playerInput.actions["Pause"].Enable();
             }
         }
     }

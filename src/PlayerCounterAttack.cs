@@ -298,7 +298,8 @@ public class PlayerCounterAttack : MonoBehaviour
         if (target == null) { Debug.LogWarning("Finisher intentado sobre objetivo nulo."); 
         yield break; }
         
-        Debug.Log($"Ejecutando FINISHER sobre {target.name}");
+        string targetName = target.name;
+        Debug.Log($"Ejecutando FINISHER sobre {targetName}");
 
         // --- Reproducir sonido de carga del finisher ---
         if (finisherChargeSound != null && AudioManager.Instance != null) {
@@ -347,7 +348,8 @@ public class PlayerCounterAttack : MonoBehaviour
         // Esperar a que termine el efecto visual
         yield return new WaitForSeconds(finisherDuration * 0.5f); 
 
-        Debug.Log($"Finisher on {target.name} complete. Destroying {wingsOnTarget.Count} wings.");
+        // The target may have been destroyed by the finisher's damage, so its name was read before.
+        Debug.Log($"Finisher on {targetName} complete. Destroying {wingsOnTarget.Count} wings.");
         
         // --- Destruir las Alas que participaron en el FINISHER ---
         foreach(var wing in wingsOnTarget) { // Usar wingsOnTarget (la lista pasada)

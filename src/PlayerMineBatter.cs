@@ -109,6 +109,18 @@ public class PlayerMineBatter : MonoBehaviour
         {
             deflectAction.performed -= OnDeflectPressed;
         }
+
+        // A window cut short by deactivation is closed here as its coroutine would have closed
+        // it, so the next press opens a new one.
+        if (deflectCoroutine != null)
+        {
+            deflectCoroutine = null;
+            IsDeflectActive = false;
+            isSpecialAttackDeflect = false;
+            if (deflectTriggerObject != null) deflectTriggerObject.SetActive(false);
+            Collider2D playerCollider = GetComponent<Collider2D>();
+            if (playerCollider != null) playerCollider.enabled = true;
+        }
     }
 
     private void OnDeflectPressed(InputAction.CallbackContext context)
@@ -201,8 +213,8 @@ public class PlayerMineBatter : MonoBehaviour
         // Restaurar el Collider2D del jugador
         if (playerCollider != null)
         {
-            // If the object is disabled mid-window the coroutine stops here, leaving the player
-            // collider off, IsDeflectActive true and deflectCoroutine set.
+            // If the object is disabled mid-window the coroutine stops before this, and OnDisable
+            // closes the window.
             playerCollider.enabled = colliderWasEnabled;
         }
 

@@ -92,6 +92,7 @@ public class PlayerMovement : MonoBehaviour
     private Coroutine spawnAfterimagesCoroutine;
     private List<GameObject> activeAfterimages = new List<GameObject>();
     private Coroutine _knockbackCoroutine;
+    private bool _canMoveBeforeKnockback = true;
     private bool lockOnInputHeld = false;
     private bool isLockOnActive = false;
     private Transform lockedOnEnemy = null;
@@ -743,11 +744,12 @@ public class PlayerMovement : MonoBehaviour
 
     public void ApplyVisualKnockback(Vector3 direction, float distance, float duration)
     {
-        // A new knockback cancels the running one. The canMove saved by the new coroutine is then
-        // false, so movement stays disabled afterwards.
+        // A new knockback cancels the running one and first puts back the canMove that one saved,
+        // so the new coroutine saves and restores the state from before both.
         if (_knockbackCoroutine != null)
         {
             StopCoroutine(_knockbackCoroutine);
+            SetMovementEnabled(_canMoveBeforeKnockback);
         }
         _knockbackCoroutine = StartCoroutine(VisualKnockbackCoroutine(direction, distance, duration));
     }
@@ -756,6 +758,7 @@ public class PlayerMovement : MonoBehaviour
     {
         // Guardamos el estado de movimiento original
         bool originalCanMove = canMove;
+        _canMoveBeforeKnockback = originalCanMove;
         SetMovementEnabled(false);
 
         // --- CALCULAMOS Y MANTENEMOS LA POSICIÓN Z INICIAL ---

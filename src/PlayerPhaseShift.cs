@@ -66,9 +66,9 @@ public class PlayerPhaseShift : MonoBehaviour
         // Lanzar el contraataque direccional
         if (playerShooting != null)
         {
-            // If the projectile was destroyed during the waited frame, its Unity object reads as
-            // null and this call still receives it.
-            playerShooting.ExecuteSpecialAttack(targetTracer.gameObject);
+            // If the projectile was destroyed during the waited frame, null is passed on, and the
+            // intangibility below still ends.
+            playerShooting.ExecuteSpecialAttack(targetTracer != null ? targetTracer.gameObject : null);
         }
 
         // Esperar a que termine la ventana de invulnerabilidad

@@ -210,7 +210,7 @@ public class PlayerShooting : MonoBehaviour
         else
         {
             // --- Si no está desbloqueado, aplicar bateo alternativo SÓLO al Tracer ---
-            if (enemyHit.GetComponent<TracerMovement>() != null)
+            if (enemyHit != null && enemyHit.GetComponent<TracerMovement>() != null)
             {
                 Debug.Log(
                     "<color=yellow>Slash no desbloqueado - Aplicando bateo alternativo solo al Tracer</color>"

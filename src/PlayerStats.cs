@@ -236,6 +236,11 @@ public class PlayerStats : MonoBehaviour
                 // ArgumentOutOfRangeException from here.
                 float maxHealthBefore = maxHealth;
                 ApplyStatChange(ref GetStatReference(statType), effectValue, isMultiplier);
+                // For a damage range that was its minimum; the maximum gets the same change.
+                if (statType == StatType.MachineGunDamage) ApplyStatChange(ref machineGunDamage.max, effectValue, isMultiplier);
+                if (statType == StatType.PlasmaGunDamage) ApplyStatChange(ref plasmaGunDamage.max, effectValue, isMultiplier);
+                if (statType == StatType.WingDamage) ApplyStatChange(ref wingDamage.max, effectValue, isMultiplier);
+                if (statType == StatType.SpecialAttackDamage) ApplyStatChange(ref specialAttackDamage.max, effectValue, isMultiplier);
                 // Sincronizar con PlayerHealth
                 if (playerHealth != null && maxHealth != maxHealthBefore) playerHealth.OnMaxHealthChanged(maxHealth - maxHealthBefore);
                 break;

@@ -138,8 +138,8 @@ public class TimeManager : MonoBehaviour
     {
         Debug.Log($"[TimeManager] DoHitStop llamado. Duración: {duration}.");
 
-        // A new hit stop restarts the freeze instead of stacking; the restore target is then
-        // re-read from the current slow motion state.
+        // A new hit stop restarts the freeze instead of stacking; the restore target is read
+        // from the slow motion state when the freeze ends.
         if (hitStopCoroutine != null)
         {
             StopCoroutine(hitStopCoroutine);
@@ -150,8 +150,8 @@ public class TimeManager : MonoBehaviour
 
     private IEnumerator HitStopCoroutine(float duration)
     {
-        // The target is captured before freezing, and during slow motion it is always the default
-        // factor, even when DoSlowmotion used a custom one.
+        // During slow motion the target is always the default factor, even when DoSlowmotion used
+        // a custom one.
         float targetTimeScale = isSlowMotionActive ? defaultSlowdownFactor : 1f;
 
         Debug.Log($"[TimeManager] HitStop INICIADO. Target: {targetTimeScale}, Setting to 0. SlowMo active: {isSlowMotionActive}");
@@ -159,6 +159,8 @@ public class TimeManager : MonoBehaviour
 
         // Realtime wait, because scaled waits never finish while timeScale is 0.
         yield return new WaitForSecondsRealtime(duration);
+        // Read again, as slow motion may have started or ended during the wait.
+        targetTimeScale = isSlowMotionActive ? defaultSlowdownFactor : 1f;
 
         Debug.Log($"[TimeManager] HitStop TERMINADO. Restaurando a: {targetTimeScale}");
         Time.timeScale = targetTimeScale;

@@ -108,8 +108,8 @@ public class WingTrailController : MonoBehaviour
 
     void SetupTrailSystem(ParticleSystem trail, ParticleSystem.EmissionModule emission, ParticleSystem.MainModule main)
     {
-        // Called for both wings, and a wing left unassigned is simply skipped. UpdateTrailValues
-        // has no such check and writes to the cached handles regardless.
+        // Called for both wings, and a wing left unassigned is simply skipped, as UpdateTrails
+        // skips it.
         if (trail == null) return;
 
         // Configurar propiedades base
@@ -135,6 +135,10 @@ public class WingTrailController : MonoBehaviour
         // Particles start at 3 units per second on local Y, going negative, and slow to 20% of
         // that by the end of their life.
         velocityOverLifetime.y = new ParticleSystem.MinMaxCurve(-3f, new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 0.2f)));
+        // X and Z take the same curve mode with no speed, since Unity applies no velocity when the
+        // three axes' modes differ.
+        velocityOverLifetime.x = new ParticleSystem.MinMaxCurve(0f, new AnimationCurve(new Keyframe(0f, 0f)));
+        velocityOverLifetime.z = new ParticleSystem.MinMaxCurve(0f, new AnimationCurve(new Keyframe(0f, 0f)));
 
         // Configurar fade out gradual
         var colorOverLifetime = trail.colorOverLifetime;
@@ -182,8 +186,8 @@ public class WingTrailController : MonoBehaviour
             float currentSize = baseParticleSize * Mathf.Lerp(1f, speedSizeMultiplier, speedFactor);
 
             // Aplicar valores a ambos sistemas
-            UpdateTrailValues(leftEmission, leftMain, currentEmissionRate, currentLifetime, currentSize);
-            UpdateTrailValues(rightEmission, rightMain, currentEmissionRate, currentLifetime, currentSize);
+            if (leftWingTrail != null) UpdateTrailValues(leftEmission, leftMain, currentEmissionRate, currentLifetime, currentSize);
+            if (rightWingTrail != null) UpdateTrailValues(rightEmission, rightMain, currentEmissionRate, currentLifetime, currentSize);
         }
     }
 

@@ -177,6 +177,9 @@ namespace UnityEngine.InputSystem
 
         public bool IsPressed() => enabled && pressed;
 
+        /// <summary>Turns this action on by itself, whatever its map's state.</summary>
+        public void Enable() => enabled = true;
+
         internal object Zero => isButton ? 0f : Vector2.zero;
 
         internal void Press(object v)

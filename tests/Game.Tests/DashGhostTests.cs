@@ -114,6 +114,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ATracerGoneDuringThePhaseShiftsWaitLeavesNoSlashAndNoError()
+        {
+            Saved(("UpgradeLevel_Dash_Unlock", 1), ("UpgradeLevel_Special_Attack_Unlock", 1));
+            StartScene("SampleScene");
+            var (tracer, laser) = Tracer();
+            Do("wait 0.1", "press Dash");
+            laser.transform.position = Find<GhostCollider>().transform.position;
+            for (int frame = 0; frame < 5 && !Logged("¡Salto de Fase activado!"); frame++) EngineHost.Frame();
+            Assert.True(Logged("¡Salto de Fase activado!"));
+            Object.DestroyImmediate(tracer.gameObject);
+
+            Do("wait 1.5");
+            Assert.True(Logged("ExecuteSpecialAttack called with null enemy."));
+            Assert.DoesNotContain(EngineHost.Log, l => l.type == LogType.Exception);
+            Assert.Equal(LayerMask.NameToLayer("Player"), Ship.gameObject.layer);
+        }
+
+        [Fact]
         public void TheGhostOnAnEnemySlowsTimeAndTheSpecialSlashCutsIt()
         {
             Saved(("UpgradeLevel_Dash_Unlock", 1), ("UpgradeLevel_Special_Attack_Unlock", 1));

@@ -45,5 +45,23 @@ namespace Game.Tests
             Run(0.1f);
             Assert.True(Find<GameManager>().Score >= 20);
         }
+
+        [Fact]
+        public void AWindowCutShortByDeactivationOpensAgainAndAHitStopOutlastingTheSlowMotionEndsAtFullSpeed()
+        {
+            StartScene("SampleScene");
+            var batter = Find<PlayerMineBatter>();
+            Do("press Deflect");
+            batter.gameObject.SetActive(false);
+            batter.gameObject.SetActive(true);
+            Assert.Equal((false, true), (batter.IsDeflectActive, Player.GetComponent<Collider2D>().enabled));
+            Do("press Deflect");
+            Assert.True(batter.IsDeflectActive);
+
+            TimeManager.Instance.DoSlowmotion(0.1f, 0.5f);
+            TimeManager.Instance.DoHitStop(0.3f);
+            Run(0.5f);
+            Assert.Equal((1f, false), (Time.timeScale, TimeManager.Instance.IsSlowMotionActive()));
+        }
     }
 }

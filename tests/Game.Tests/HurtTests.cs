@@ -61,5 +61,20 @@ namespace Game.Tests
             Assert.True(Logged("Escudo recibió 10 de daño. Salud restante: 65"));
             Assert.Equal(90f, Health.CurrentHealth);
         }
+
+        [Fact]
+        public void ASecondShotsKnockbackDuringTheFirstLeavesThePlayerFreeToMove()
+        {
+            StartScene("SampleScene");
+            // Two shots a few frames apart, with the knockback that EnemyProjectile passes on.
+            Health.TakeDamage(5f, Vector3.zero, Vector3.down, 1f);
+            Run(0.05f);
+            Health.TakeDamage(5f, Vector3.zero, Vector3.down, 1f);
+            Run(0.3f);
+
+            float x = Player.transform.position.x;
+            Do("press Move 1 0", "wait 0.3");
+            Assert.True(Player.transform.position.x > x + 1f);
+        }
     }
 }

@@ -114,7 +114,7 @@ namespace Game.Tests
             PlayerStats stats = Find<PlayerStats>();
             Assert.Equal((140f, 140f), (stats.maxHealth, Find<PlayerHealth>().CurrentHealth));
             Assert.Equal(11f, stats.movementSpeed, 3);
-            Assert.Equal(4.6f, stats.machineGunDamage.min, 3);
+            Assert.Equal((4.6f, 6.9f), (System.MathF.Round(stats.machineGunDamage.min, 3), System.MathF.Round(stats.machineGunDamage.max, 3)));
             Assert.True(stats.dashUnlocked && stats.plasmaGunUnlocked && stats.homingMissilesUnlocked && stats.counterAttackUnlocked && stats.specialAttackUnlocked);
             Assert.Equal((true, 2), (stats.droneSystemUnlocked, stats.droneLevel));
             Do("press Dash");

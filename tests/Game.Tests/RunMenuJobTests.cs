@@ -125,6 +125,10 @@ namespace Game.Tests
             Do("pointer exit StoreItem(Clone)#5 960 540");
             Assert.Null(Commands.Find("DescriptionPanel"));
 
+            // The pause key resumes too, and pauses again.
+            Do("press Pause");
+            Assert.Equal((1f, null), (Time.timeScale, Commands.Find("StoreContainer")));
+            Assert.Empty(Do("press Move 1 0", "press Pause"));
             Do("click MainMenuButton");
             Assert.Equal(("MainMenu", 1f), (EngineHost.CurrentScene, Time.timeScale));
         }
