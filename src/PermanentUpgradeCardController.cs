@@ -118,8 +118,9 @@ public class PermanentUpgradeCardController : MonoBehaviour
 
         if (purchaseButton != null)
         {
-            // The listener is added on every SetupCard call, and SetupCard runs once per
-            // Initialize.
+            // SetupCard runs on every Initialize, so the listener is removed before it is added:
+            // a card initialized again still makes one purchase attempt per click.
+            purchaseButton.onClick.RemoveListener(OnPurchaseAttempt);
             purchaseButton.onClick.AddListener(OnPurchaseAttempt);
             if (enableDetailedLogging)
             {
@@ -873,7 +874,7 @@ public class PermanentUpgradeCardController : MonoBehaviour
     private void OnDestroy()
     {
         // The listener is removed so the button does not keep calling into a destroyed card.
-        purchaseButton.onClick.RemoveListener(OnPurchaseAttempt);
+        if (purchaseButton != null) purchaseButton.onClick.RemoveListener(OnPurchaseAttempt);
     }
 
     /// <summary>
