@@ -48,9 +48,11 @@ public class HangarUIManager : MonoBehaviour
     {
         if (upgradesContainer == null || permanentUpgradeCardPrefab == null) return;
 
-        foreach (Transform child in upgradesContainer)
+        // The old cards go at once, from the last one back, so the navigation and focus set below
+        // see only the new ones; Destroy would leave them in the container until the frame ends.
+        for (int i = upgradesContainer.childCount - 1; i >= 0; i--)
         {
-            Destroy(child.gameObject);
+            DestroyImmediate(upgradesContainer.GetChild(i).gameObject);
         }
 
         foreach (PermanentUpgradeData upgrade in allPermanentUpgrades)

@@ -231,11 +231,11 @@ public class MainMenuManager : MonoBehaviour
         }
         
         // Limpiar el contenedor existente
-        foreach (Transform child in upgradesContainer)
+        for (int i = upgradesContainer.childCount - 1; i >= 0; i--)
         {
-            // Destroy runs at end of frame, so the old cards remain children during this call and
-            // are still seen by UpdateGamepadNavigation below.
-            Destroy(child.gameObject);
+            // Destroyed at once, from the last card back: Destroy would wait for the end of the
+            // frame, and UpdateGamepadNavigation below would still link and focus the old cards.
+            DestroyImmediate(upgradesContainer.GetChild(i).gameObject);
         }
         
         // VALIDACIÓN: Verificar que tenemos mejoras disponibles
