@@ -84,17 +84,15 @@ public class CurrencyContainerLayout : MonoBehaviour
         GridLayoutGroup gridLayout = GetComponent<GridLayoutGroup>();
         if (gridLayout != null)
         {
-            // Destroy is deferred to the end of the frame and is only allowed in play mode. In the
-            // editor the component has to be removed with DestroyImmediate.
-            if (Application.isPlaying)
-                Destroy(gridLayout);
-            else
-                DestroyImmediate(gridLayout);
+            // Removed at once, in play mode too: Destroy is deferred to the end of the frame, and
+            // no other layout group can be added while this one is still on the object.
+            DestroyImmediate(gridLayout);
         }
         
         // Agregar o configurar HorizontalLayoutGroup
         HorizontalLayoutGroup horizontalLayout = GetComponent<HorizontalLayoutGroup>();
-        if (horizontalLayout == null)
+        bool addedHere = horizontalLayout == null;
+        if (addedHere)
         {
             horizontalLayout = gameObject.AddComponent<HorizontalLayoutGroup>();
         }
@@ -112,10 +110,10 @@ public class CurrencyContainerLayout : MonoBehaviour
         horizontalLayout.childScaleHeight = false;
         
         // Configurar padding
-        if (horizontalLayout.padding == null)
+        if (addedHere)
         {
-            // Padding is only assigned when missing, so a padding set in the Inspector is kept.
-            // The default is 5 px on every side.
+            // Padding is only assigned to a group added here, so a padding set in the Inspector is
+            // kept. The default is 5 px on every side.
             horizontalLayout.padding = new RectOffset(5, 5, 5, 5);
         }
     }
@@ -129,15 +127,13 @@ public class CurrencyContainerLayout : MonoBehaviour
         HorizontalLayoutGroup horizontalLayout = GetComponent<HorizontalLayoutGroup>();
         if (horizontalLayout != null)
         {
-            if (Application.isPlaying)
-                Destroy(horizontalLayout);
-            else
-                DestroyImmediate(horizontalLayout);
+            DestroyImmediate(horizontalLayout);
         }
         
         // Agregar o configurar GridLayoutGroup
         GridLayoutGroup gridLayout = GetComponent<GridLayoutGroup>();
-        if (gridLayout == null)
+        bool addedHere = gridLayout == null;
+        if (addedHere)
         {
             gridLayout = gameObject.AddComponent<GridLayoutGroup>();
         }
@@ -157,7 +153,7 @@ public class CurrencyContainerLayout : MonoBehaviour
         gridLayout.startAxis = GridLayoutGroup.Axis.Horizontal;
         
         // Configurar padding
-        if (gridLayout.padding == null)
+        if (addedHere)
         {
             gridLayout.padding = new RectOffset(5, 5, 5, 5);
         }

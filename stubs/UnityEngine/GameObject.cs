@@ -93,6 +93,13 @@ namespace UnityEngine
         internal Component AddComponent(Type type)
         {
             if (type.IsAbstract) throw new ArgumentException($"Cannot add component of abstract type {type.Name}");
+            // One per object of a class marked DisallowMultipleComponent (or derived from it), even one destroyed later this frame.
+            for (Type t = type; t != null; t = t.BaseType)
+            {
+                if (!t.IsDefined(typeof(DisallowMultipleComponent), false) || GetComponentOfType(t) == null) continue;
+                Debug.LogError($"Can't add component '{type.Name}' to {name} because it conflicts with the existing '{GetComponentOfType(t).GetType().Name}' derived component!");
+                return null;
+            }
             adding.Add(type);
             try { AddRequired(type); }
             finally { adding.Remove(type); }

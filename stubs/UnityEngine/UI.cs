@@ -166,6 +166,7 @@ namespace UnityEngine.UI
         }
     }
 
+    [DisallowMultipleComponent]
     public abstract class LayoutGroup : UIBehaviour
     {
         public RectOffset padding { get; set; } = new RectOffset();
