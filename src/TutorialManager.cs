@@ -77,6 +77,10 @@ public class TutorialManager : MonoBehaviour
     private IEnumerator ShowTutorialPopupCoroutine(Transform target, string message)
     {
         // --- Inicio de la secuencia del tutorial ---
+
+        // A popup still on screen keeps its place in _currentPopupInstance: this one waits until
+        // that popup has been answered and removed.
+        yield return new WaitWhile(() => _currentPopupInstance != null);
         
         // 1. Ralentizar el tiempo.
         Time.timeScale = tutorialSlowdownFactor;
