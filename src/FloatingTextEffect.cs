@@ -1,3 +1,4 @@
+using TMPro;
 using UnityEngine;
 
 public class FloatingTextEffect : MonoBehaviour
@@ -60,6 +61,15 @@ public class FloatingTextEffect : MonoBehaviour
             Color color = textMesh.color;
             color.a = alpha;
             textMesh.color = color;
+        }
+
+        // Los textos de recompensa y de prueba son de TextMeshPro
+        TMP_Text tmpText = GetComponent<TMP_Text>();
+        if (tmpText != null)
+        {
+            Color tmpColor = tmpText.color;
+            tmpColor.a = alpha;
+            tmpText.color = tmpColor;
         }
 
         // Destruir cuando termine la duración

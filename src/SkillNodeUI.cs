@@ -105,8 +105,8 @@ public class SkillNodeUI : MonoBehaviour, IPointerClickHandler, IPointerEnterHan
         // Agrandar los nodos clave
         if (nodeData.isKeystone)
         {
-            // Scale is set before any hover animation, but AnimateScale returns to Vector3.one on
-            // exit, so this enlargement is lost after the first hover.
+            // Scale is set before any hover animation; OnPointerExit returns a keystone to this
+            // enlarged scale.
             transform.localScale = Vector3.one * 1.2f; // Hacer más grande
         }
     }
@@ -243,8 +243,8 @@ public class SkillNodeUI : MonoBehaviour, IPointerClickHandler, IPointerEnterHan
         if (hoverEffect != null)
             hoverEffect.SetActive(false);
 
-        // Volver a escala normal
-        StartCoroutine(AnimateScale(Vector3.one, 0.1f));
+        // Volver a escala normal (la de un nodo clave es 1.2)
+        StartCoroutine(AnimateScale(Vector3.one * (nodeData != null && nodeData.isKeystone ? 1.2f : 1f), 0.1f));
 
         // Volver al color normal
         RefreshState();
