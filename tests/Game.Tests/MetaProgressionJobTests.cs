@@ -1,6 +1,7 @@
 using System.Linq;
 using Play;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -27,6 +28,12 @@ namespace Game.Tests
             Do("click CloseUpgradesButton");
             Assert.Null(Commands.Find("UpgradesOverlay"));
 
+            // Opened again, the focus and the close button's links are on the new cards, not on the old ones.
+            Do("click UpgradesButton");
+            Assert.Same(Commands.Find("PurchaseButton"), EventSystem.current.currentSelectedGameObject);
+            Assert.Same(Commands.Find("PurchaseButton").GetComponent<Button>(), Commands.Find("CloseUpgradesButton").GetComponent<Button>().navigation.selectOnDown);
+            Do("click CloseUpgradesButton");
+
             MetaProgressionManager.Instance.AddCurrency(CurrencyType.Gold, 50);
             Assert.Equal("500", TextOf("GoldText"));
             Run(1f);
@@ -46,6 +53,8 @@ namespace Game.Tests
             StartScene("MainMenu");
             Do("click UpgradesButton");
             Assert.NotNull(Commands.Find("CurrencyContainer").GetComponent<HorizontalLayoutGroup>());
+            Commands.Find("CurrencyContainer").GetComponent<CurrencyContainerLayout>().SetLayoutType(CurrencyContainerLayout.LayoutType.Grid);
+            Assert.Equal(3, Commands.Find("CurrencyContainer").GetComponent<GridLayoutGroup>().constraintCount);
 
             Do("click PurchaseButton#4");
             Assert.Equal((1, 80), (Pref("UpgradeLevel_Dash_Unlock"), Pref("Currency_Gold")));
@@ -76,11 +85,14 @@ namespace Game.Tests
             Run(1f);
             Assert.Equal("0", TextOf("GoldText"));
 
-            Do("scene Hangar");
             MetaProgressionManager.Instance.AddCurrency(CurrencyType.Gold, 300);
+            Do("scene Hangar");
             Do("click ResetProgressButton");
             Assert.Equal(-1, Pref("Currency_Gold"));
             Assert.Equal("0", TextOf("TotalCurrencyText"));
+            // Nothing can be bought: the focus is on Start Run, which leads down to the menu button, past no old card.
+            Assert.Same(Commands.Find("StartRunButton"), EventSystem.current.currentSelectedGameObject);
+            Assert.Same(Commands.Find("ReturnToMenuButton").GetComponent<Button>(), Commands.Find("StartRunButton").GetComponent<Button>().navigation.selectOnDown);
         }
 
         [Fact]
@@ -91,7 +103,10 @@ namespace Game.Tests
             Assert.Equal("200", TextOf("TotalCurrencyText"));
             Assert.Equal(9, EngineHost.FindAll<PermanentUpgradeCardController>().Count());
 
+            // Initialized again, as a manager refreshing its card would, the card still makes one purchase attempt per click.
+            EngineHost.FindAll<PermanentUpgradeCardController>().ElementAt(1).Initialize(Play.Assets.PermanentUpgrades[1], Find<HangarUIManager>());
             Do("click PurchaseButton#2");
+            Assert.Equal(1, EngineHost.Log.Count(l => l.message.Contains("OnPurchaseAttempt")));
             Assert.Equal(1, Pref("UpgradeLevel_Movement_Speed"));
             Assert.Equal("120", TextOf("TotalCurrencyText"));
             Assert.Equal("Lv 1/3", TextOf("LevelText#2"));

@@ -98,11 +98,17 @@ namespace Game.Tests
             Assert.True(LongRun.Until(() => EngineHost.Find("TutorialText") != null, 120f));
             Assert.Contains("TutorialText: ¡Esquiva este ataque!", Do("texts"));
             Assert.Equal(0.05f, Time.timeScale);
+            // A boss laser's tutorial (BossLaserProjectile's first shot) meanwhile waits for this popup to go.
+            TutorialManager.Instance.TryShowLaserCounterTutorial(Find<PlayerMovement>().transform);
 
             // A key during the popup's fade-in is not taken as the answer.
             Do("key Space");
             Run(1f);
             Assert.NotNull(EngineHost.Find("TutorialText"));
+            Assert.Equal(0.05f, Time.timeScale);
+            Do("key Space");
+            Run(1f);
+            Assert.Equal(new[] { "TutorialText: ¡Usa el DASH para contraatacar!" }, Do("texts").Where(t => t.StartsWith("TutorialText")));
             Assert.Equal(0.05f, Time.timeScale);
             Do("key Space");
             Run(0.5f);
