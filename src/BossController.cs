@@ -65,6 +65,7 @@ public class BossController : MonoBehaviour
     private BossAIState _currentState;
     private Coroutine _mainLogicCoroutine;
     private Coroutine _currentAbilityExecutionCoroutine;
+    private Coroutine _tellDashesCoroutine;
 
     private int _currentBossPhase = 1;
     private List<BossAbilityBase> _currentPhaseAbilities = new List<BossAbilityBase>();
@@ -192,9 +193,8 @@ public class BossController : MonoBehaviour
     }
 
     /// <summary>
-    /// Each pass handles one state and yields before the next pass. An idle wait that is already
-    /// running finishes even if a stun arrives during it; the state then changes straight to
-    /// ChoosingAbility.
+    /// Each pass handles one state and yields before the next pass. A stun restarts the loop, so
+    /// an idle wait that is already running is dropped and the stun wait begins at once.
     /// </summary>
     private IEnumerator MainLogicLoop()
     {
@@ -274,7 +274,7 @@ public class BossController : MonoBehaviour
         if (ability.numberOfDashesTell > 0)
         {
             SetState(BossAIState.PerformingTell);
-            yield return StartCoroutine(PerformTellDashes(ability.numberOfDashesTell));
+            yield return _tellDashesCoroutine = StartCoroutine(PerformTellDashes(ability.numberOfDashesTell));
         }
 
         SetState(BossAIState.CastingAbility);
@@ -360,9 +360,10 @@ public class BossController : MonoBehaviour
             if (_currentAbilityExecutionCoroutine != null)
             {
                 Debug.Log("BossController: Stopping current ability execution coroutine due to stun request.");
-                // Only the ability flow is stopped. A coroutine that the ability started
-                // separately is not covered by this call.
+                // The ability flow and its tell dashes are stopped. The ability's own coroutine
+                // runs on, since a parried dive ends itself and restores the boss's layer there.
                 StopCoroutine(_currentAbilityExecutionCoroutine);
+                if (_tellDashesCoroutine != null) StopCoroutine(_tellDashesCoroutine);
                 _currentAbilityExecutionCoroutine = null; // Limpiar referencia
                 _currentlyExecutingAbility = null;       // Limpiar referencia
             }
@@ -378,6 +379,7 @@ public class BossController : MonoBehaviour
             
             // El BossController también necesita reflejar que está en "StunnedByPlayer"
             SetState(BossAIState.StunnedByPlayer); // Esto hará que el MainLogicLoop espere en su case StunnedByPlayer
+            if (_mainLogicCoroutine != null) { StopCoroutine(_mainLogicCoroutine); _mainLogicCoroutine = StartCoroutine(MainLogicLoop()); }
             Debug.Log("BossController: AI state set to StunnedByPlayer. BossMovement set to ExecutingAbility.");
 
         }

@@ -34,6 +34,7 @@ public class BossFloatingAnimation : MonoBehaviour
     private Vector3 initialPosition;
     private float timeOffset;
     private bool isCurrentlyPaused = false;
+    private bool isManuallyPaused = false;
     
     private BossController bossController;
     private BossMovement bossMovement;
@@ -41,8 +42,8 @@ public class BossFloatingAnimation : MonoBehaviour
 
     private void Awake()
     {
-        // The base is captured once here and retaken on every pause and resume, so the bob is
-        // always centred on where the boss last stood still.
+        // The base is captured once here and retaken on every pause and resume, so the bob always
+        // goes on from where the boss last stood still.
         initialPosition = transform.position;
         timeOffset = startOffset;
         
@@ -84,12 +85,11 @@ public class BossFloatingAnimation : MonoBehaviour
         }
         else if (!shouldPause && isCurrentlyPaused)
         {
-            // Just became unpaused - reset offset for smooth resume
+            // Just became unpaused - the sine goes on from Time.time, so the base moves by the bob's
+            // offset now and the boss resumes from where it stands, with no vertical jump
             isCurrentlyPaused = false;
-            initialPosition = new Vector3(transform.position.x, transform.position.y, initialPosition.z);
-            // After a resume the sine phase continues from Time.time, not from zero, so resuming
-            // can still cause a small vertical jump.
-            timeOffset = 0f; // Reset time offset for smooth resume
+            initialPosition = new Vector3(transform.position.x, transform.position.y - Mathf.Sin(((useFixedUpdate ? Time.fixedTime : Time.time) + timeOffset) * floatSpeed * 2f * Mathf.PI) * floatAmplitude, initialPosition.z);
+            timeOffset = startOffset; // The start offset is kept, so bosses stay out of step
         }
 
         if (isCurrentlyPaused) return;
@@ -100,6 +100,8 @@ public class BossFloatingAnimation : MonoBehaviour
 
     private bool ShouldPauseFloating()
     {
+        if (isManuallyPaused) return true;
+
         // Check if boss is executing abilities
         if (pauseDuringAbilities && bossController != null)
         {
@@ -182,6 +184,8 @@ public class BossFloatingAnimation : MonoBehaviour
     /// <param name="paused">Whether to pause the floating.</param>
     public void SetFloatingPaused(bool paused)
     {
+        // Kept until called again, so UpdateFloating does not end a manual pause on its own.
+        isManuallyPaused = paused;
         if (paused && !isCurrentlyPaused)
         {
             isCurrentlyPaused = true;
@@ -190,8 +194,8 @@ public class BossFloatingAnimation : MonoBehaviour
         else if (!paused && isCurrentlyPaused)
         {
             isCurrentlyPaused = false;
-            initialPosition = new Vector3(transform.position.x, transform.position.y, initialPosition.z);
-            timeOffset = 0f;
+            initialPosition = new Vector3(transform.position.x, transform.position.y - Mathf.Sin(((useFixedUpdate ? Time.fixedTime : Time.time) + timeOffset) * floatSpeed * 2f * Mathf.PI) * floatAmplitude, initialPosition.z);
+            timeOffset = startOffset;
         }
     }
 

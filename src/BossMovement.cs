@@ -455,7 +455,13 @@ public class BossMovement : MonoBehaviour
     public void StopCurrentMovement(bool setActiveToInactive = true)
     {
         if (_dashCoroutine != null) { StopCoroutine(_dashCoroutine); _dashCoroutine = null; }
-        if (_blinkingReturnCoroutine != null) { StopCoroutine(_blinkingReturnCoroutine); _blinkingReturnCoroutine = null; EnsureSpriteVisible(); }
+        if (_blinkingReturnCoroutine != null)
+        {
+            StopCoroutine(_blinkingReturnCoroutine); _blinkingReturnCoroutine = null; EnsureSpriteVisible();
+            // An interrupted return undoes its invulnerability and phasing layer here, as its own end would.
+            if (invulnerableDuringBlinkReturn && bossHealth != null) bossHealth.SetInvulnerable(false);
+            if (gameObject.layer == LayerMask.NameToLayer("BossPhasing")) gameObject.layer = _originalLayer;
+        }
         if (_deflectVisualCoroutine != null) { StopCoroutine(_deflectVisualCoroutine); _deflectVisualCoroutine = null; }
         if (_spawnAfterimagesCoroutine != null) { StopCoroutine(_spawnAfterimagesCoroutine); _spawnAfterimagesCoroutine = null; }
         if (smoothMovementController != null) smoothMovementController.StopMovement();
@@ -511,9 +517,9 @@ public class BossMovement : MonoBehaviour
         SetState(BossMoveState.ReturningAfterParry);
         ApplySmoothTimeForState(BossMoveState.ReturningAfterParry);
         Debug.Log($"Boss starting Blinking Return to: {targetPosition}");
-        // The layer is captured at the start of each return and restored only on normal
-        // completion; if StopCurrentMovement interrupts this coroutine, the phasing layer and
-        // invulnerability are not undone there.
+        // The layer is captured at the start of each return and restored on normal completion;
+        // if StopCurrentMovement interrupts this coroutine, it undoes the phasing layer and
+        // invulnerability itself.
         _originalLayer = gameObject.layer;
         int phasingLayer = LayerMask.NameToLayer("BossPhasing");
         if (phasingLayer != -1) { gameObject.layer = phasingLayer; Debug.Log($"Boss layer changed to BossPhasing ({phasingLayer})"); }
@@ -573,14 +579,15 @@ public class BossMovement : MonoBehaviour
         float timer = 0f;
 
         // The spin runs for only half of the given duration; for example, a duration of 1 s at
-        // 1080 degrees per second turns the sprite about 540 degrees. The rotation is not reset
-        // afterwards.
+        // 1080 degrees per second turns the sprite about 540 degrees. The same turn is then undone,
+        // so the sprite faces as it did before.
         while (timer < halfDuration)
         {
             objectToSpin.Rotate(Vector3.forward, deflectSpinSpeed * Time.deltaTime, Space.Self);
             timer += Time.deltaTime;
             yield return null;
         }
+        objectToSpin.Rotate(Vector3.forward, -deflectSpinSpeed * timer, Space.Self);
         _deflectVisualCoroutine = null;
     }
 

@@ -167,8 +167,75 @@ namespace Game.Tests
             Assert.True(Logged("Ganados 200 XP"));
             Assert.NotNull(Find<CurrencyPickup>());
             Assert.Equal(0, LongRun.Count("BossChargeVFX(Clone)") + LongRun.Count("BossHealthBar(Clone)"));
-            Run(0.2f);
-            Assert.Null(Find<BossController>());
+            // 0.2 s of game time: a fall in a parry's slow motion takes longer in frames.
+            Assert.True(LongRun.Until(() => Find<BossController>() == null, 0.2f));
+        }
+
+        [Fact]
+        public void AStunHoldsTheBossFromItsIdleWaitAndFromTheRestOfItsTellDashes()
+        {
+            StartScene("SampleScene");
+            EnemySpawner.OnWaveCycleCompleted(1);
+            Run(0.1f);
+            BossController boss = Find<BossController>();
+            // Stunned in its first idle wait (1 to 3 s), it casts nothing for the stun's 4 s.
+            boss.TriggerStunnedState(4f);
+            Assert.False(LongRun.Until(() => boss.CurrentlyExecutingAbility != null, 3.9f));
+
+            // In phase 2, stunned between the dive's two tell dashes: no second dash while stunned.
+            boss.Health.TakeDamage(200f);
+            Assert.True(LongRun.Until(() => boss.Movement.CurrentState == BossMovement.BossMoveState.Dashing, 40f));
+            Assert.True(LongRun.Until(() => boss.Movement.CurrentState != BossMovement.BossMoveState.Dashing, 3f));
+            boss.TriggerStunnedState(2f);
+            Assert.False(LongRun.Until(() => boss.Movement.CurrentState == BossMovement.BossMoveState.Dashing, 1.5f));
+        }
+
+        [Fact]
+        public void AStoppedBlinkingReturnLeavesTheBossHittableAndADeflectSpinLeavesItsSpriteAsItWas()
+        {
+            StartScene("SampleScene");
+            EnemySpawner.OnWaveCycleCompleted(1);
+            Run(0.1f);
+            BossMovement movement = Find<BossMovement>();
+            BossHealth health = movement.GetComponent<BossHealth>();
+            movement.StartBlinkingReturn(movement.transform.position + Vector3.left * 3f);
+            Run(0.1f);
+            movement.StartBlinkingReturn(movement.transform.position + Vector3.right * 3f);
+            Run(0.1f);
+            movement.StopCurrentMovement(false);
+            Assert.Equal(LayerMask.NameToLayer("Enemy"), movement.gameObject.layer);
+            float before = health.CurrentHealth;
+            health.TakeDamage(10f);
+            Assert.True(health.CurrentHealth < before);
+
+            Transform sprite = movement.transform.Find("Sprite");
+            movement.TriggerDeflectVisual(0.2f);
+            Run(0.3f);
+            Assert.Equal(0f, Quaternion.Angle(movement.transform.rotation, sprite.rotation), 1);
+        }
+
+        [Fact]
+        public void TheBobHoldsAManualPauseAndResumesAfterAStunWithoutAJump()
+        {
+            StartScene("SampleScene");
+            // The boss's bob on an object of its own: only a stun or a manual pause stops it.
+            var floater = new GameObject("Floater");
+            Stunnable stun = floater.AddComponent<Stunnable>();
+            BossFloatingAnimation floating = floater.AddComponent<BossFloatingAnimation>();
+            Run(0.1f);
+            floating.SetFloatingPaused(true);
+            float held = floater.transform.position.y;
+            Run(0.5f);
+            Assert.Equal(held, floater.transform.position.y);
+            floating.SetFloatingPaused(false);
+
+            // A stun from where the bob (1.5 cycles a second) crosses its centre to a quarter cycle later.
+            Assert.True(LongRun.Until(() => Mathf.Abs(Mathf.Sin(Time.time * 3f * Mathf.PI)) < 0.1f, 1f));
+            stun.TriggerStun(1f / 6f);
+            held = floater.transform.position.y;
+            Assert.True(LongRun.Until(() => !stun.IsCurrentlyStunned, 1f));
+            EngineHost.Frame();
+            Assert.Equal(held, floater.transform.position.y, 0.05f);
         }
 
         [Fact]
