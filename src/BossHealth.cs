@@ -402,11 +402,11 @@ public class BossHealth : MonoBehaviour, IDamageable
     {
         string name = gameObject.name.ToLower();
         
-        // Order matters: "miniboss" contains "boss", so a name like "MiniBoss" returns "boss"
-        // before the miniboss check is reached.
+        // Order matters: "miniboss" contains "boss", so it is checked first, or a name like
+        // "MiniBoss" would return "boss".
+        if (name.Contains("miniboss")) return "miniboss";
         if (name.Contains("boss")) return "boss";
         if (name.Contains("jefe")) return "boss";
-        if (name.Contains("miniboss")) return "miniboss";
         if (name.Contains("elite")) return "elite";
 
         // Jefes son típicamente "boss" por defecto

@@ -150,9 +150,9 @@ public class LaserBeamAbility : BossAbilityBase
                     
                     if (aimTypeForBurst == BurstAimType.ReAimPerShot && boss.PlayerTransform != null)
                     {
-                        // The first shot skips re-aiming when a cast phase ran, since the cast
-                        // already turned the boss toward the player.
-                        if (i > 0 || castTime <= 0f) 
+                        // The first shot skips re-aiming when a cast phase ran with aiming on,
+                        // since the cast already turned the boss toward the player.
+                        if (i > 0 || castTime <= 0f || !aimDuringCastTime) 
                         {
                             Vector2 predictedTargetPos = boss.PlayerTransform.position;
                             PlayerMovement playerMovement = boss.PlayerTransform.GetComponent<PlayerMovement>();
@@ -189,6 +189,8 @@ public class LaserBeamAbility : BossAbilityBase
                                 yield return null; 
                             }
                             boss.transform.rotation = targetLookRotation; 
+                            // The turn swings the fire point with the boss, so the origin is taken again.
+                            actualFireOrigin = boss.transform.position + boss.transform.TransformDirection(firePointOffset);
                         }
                     }
                     else

@@ -17,6 +17,7 @@ public class Stunnable : MonoBehaviour, IStunnableActions
 
     private Coroutine _stunCoroutine;
     private bool _isStunned = false;
+    private float _currentStunDuration;
 
     // References to movement scripts
     private EnemyMovement _enemyMovement;
@@ -76,6 +77,7 @@ public class Stunnable : MonoBehaviour, IStunnableActions
         // The flag is set before the start callbacks so that listeners already see
         // IsCurrentlyStunned as true.
         _isStunned = true;
+        _currentStunDuration = duration;
         OnStunStart();
         
         yield return new WaitForSeconds(duration);
@@ -101,9 +103,8 @@ public class Stunnable : MonoBehaviour, IStunnableActions
         // If it's a boss, use their special shake effect
         if (_bossMovement != null)
         {
-            // The boss shake always runs for defaultStunDuration, even when the stun itself is
-            // longer or shorter.
-            _bossMovement.StartStunShake(defaultStunDuration);
+            // The boss shake runs for the actual stun duration; OnStunEnd stops it in any case.
+            _bossMovement.StartStunShake(_currentStunDuration);
             
             // Disable SmoothMovementController and SmoothRotationController if they exist
             if (_smoothMovement != null)
