@@ -295,6 +295,9 @@ public class TracerMovement : MonoBehaviour
     
     void LateUpdate()
     {
+        // Same guard as Update: the laser follows the player, so it stops once the player is
+        // destroyed.
+        if (playerTransform == null) return;
         // Asegurarse de que el láser se actualiza después de que todas las posiciones se hayan calculado
         UpdateLaserPosition();
     }
@@ -444,6 +447,7 @@ public class TracerMovement : MonoBehaviour
             lineRenderer.SetPosition(0, firePosition);
 
             Vector3 endPoint;
+            bool flareShown = false;
             // Only Aiming follows the live player. PreFiring, Firing and Cooldown draw along the
             // direction locked on entering PreFiring.
             Vector3 dirToShoot = (currentState == TracerState.Aiming) ? (playerTransform.position - firePosition).normalized : lockedDirection;
@@ -461,6 +465,7 @@ public class TracerMovement : MonoBehaviour
                 if (currentState == TracerState.Aiming && currentContactFlareInstance != null && !currentContactFlareInstance.activeSelf)
                 {
                     currentContactFlareInstance.SetActive(true);
+                    flareShown = true;
                 }
             }
             else
@@ -483,10 +488,10 @@ public class TracerMovement : MonoBehaviour
                 currentContactFlareInstance.transform.position = endPoint;
                 
                 // Actualizar la apariencia del flare según el estado actual
-                if (currentState == TracerState.Aiming)
+                if (currentState == TracerState.Aiming && flareShown)
                 {
-                    // During aiming the flare settings are reapplied every frame, which also
-                    // restarts its particle system each frame.
+                    // During aiming the flare settings are applied when contact shows it, so its
+                    // particle system is restarted once, not every frame.
                     SetFlare(aimingColor, aimingFlareSize);
                 }
                 // Para PreFiring y Firing el flare se actualiza en SetState
@@ -761,18 +766,22 @@ public class TracerMovement : MonoBehaviour
         if (currentAimingIntensityVFXInstance != null)
         {
             ParticleSystem[] particleSystems = currentAimingIntensityVFXInstance.GetComponentsInChildren<ParticleSystem>();
-            foreach (ParticleSystem ps in particleSystems)
+            // The prefab's systems keep the base values, so each frame scales those instead of the
+            // values already scaled last frame.
+            ParticleSystem[] baseSystems = aimingIntensityVFX.GetComponentsInChildren<ParticleSystem>();
+            for (int i = 0; i < particleSystems.Length; i++)
             {
+                ParticleSystem ps = particleSystems[i];
                 var main = ps.main;
                 var emission = ps.emission;
                 
                 // Intensificar el emission rate y size
-                emission.rateOverTime = emission.rateOverTime.constant * intensity;
+                emission.rateOverTime = baseSystems[i].emission.rateOverTime.constant * intensity;
                 // Only constant start sizes are scaled. Curve or random modes are left as they
                 // are.
                 if (main.startSize.mode == ParticleSystemCurveMode.Constant)
                 {
-                    main.startSize = main.startSize.constant * intensity;
+                    main.startSize = baseSystems[i].main.startSize.constant * intensity;
                 }
             }
         }

@@ -49,6 +49,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ATracersAimingEffectGrowsToItsMaximumIntensityAndNoFurther()
+        {
+            GameObject effect = EngineHost.Prefab("AimingIntensity", go => go.AddComponent<ParticleSystem>());
+            TracerMovement tracer = null;
+            EngineHost.Build(() =>
+            {
+                Play.Build.MainCamera();
+                new GameObject("Player") { tag = "Player" }.transform.position = new Vector3(0f, -3.5f, 0f);
+                var enemy = new GameObject("Tracer");
+                enemy.transform.position = new Vector3(0f, 6f, 0f);
+                enemy.AddComponent<LineRenderer>();
+                tracer = Play.Build.Set(enemy.AddComponent<TracerMovement>(), "aimingIntensityVFX", effect);
+            });
+            float most = 0f;
+            RunUntil(() =>
+            {
+                ParticleSystem aiming = Find<ParticleSystem>();
+                if (aiming != null) most = Mathf.Max(most, aiming.emission.rateOverTime.constant);
+                return tracer.GetCurrentState() == TracerMovement.TracerState.PreFiring;
+            }, 5f, "the tracer's aim");
+            // The prefab's rate of 10, up to twice that (maxIntensityMultiplier) at the end of the aim.
+            Assert.InRange(most, 18f, 20f);
+        }
+
+        [Fact]
         public void EnemiesLeavingTheScreenGoWithoutRewardsAndTheNextWaveComes()
         {
             StartScene("SampleScene");
