@@ -209,12 +209,13 @@ public class HomingMine : MonoBehaviour, IBattable, IDamageable
             case MineState.Bounced:
                 if (currentTarget != null)
                 {
+                    Vector3 previousPosition = transform.position;
                     transform.position = Vector2.MoveTowards(transform.position, currentTarget.position, battedSpeed * Time.deltaTime);
                     if (Vector2.Distance(transform.position, currentTarget.position) < 0.1f)
                     {
-                        // Computed at under 0.1 units, so the direction is taken from a very short
-                        // vector; it is normalized and only its heading matters.
-                        bounceDirection = (currentTarget.position - transform.position).normalized;
+                        // Taken from the position before this frame's step, which may have landed
+                        // exactly on the target; it is normalized and only its heading matters.
+                        bounceDirection = (currentTarget.position - previousPosition).normalized;
                         currentTarget = null;
                     }
                 }
@@ -269,12 +270,13 @@ public class HomingMine : MonoBehaviour, IBattable, IDamageable
     }
 
     /// <summary>
-    /// Stops the charge sequence and shake, and also the afterimage coroutine, though
-    /// afterimageCoroutine keeps its old non-null handle.
+    /// Stops the charge sequence and shake, and also the afterimage coroutine, whose handle is
+    /// cleared so the trail starts again below.
     /// </summary>
     public void Bat(Transform newTarget)
     {
         StopAllCoroutines();
+        afterimageCoroutine = null;
         if (chargeVFX != null) chargeVFX.SetActive(false);
 
         // Verificar si es un objetivo de rebote temporal
@@ -601,6 +603,12 @@ else // Es un bateo normal o un ataque desde Enemigo3
             // Debounce para evitar false positives
             Invoke(nameof(CheckInvisibilityDeath), 2f);
         }
+    }
+
+    // Back on screen within the two seconds: the pending check is dropped.
+    private void OnBecameVisible()
+    {
+        CancelInvoke(nameof(CheckInvisibilityDeath));
     }
     
     private void CheckInvisibilityDeath()

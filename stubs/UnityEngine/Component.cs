@@ -97,6 +97,8 @@ namespace UnityEngine
 
         internal void CancelInvoke() => invocations.Clear();
 
+        public void CancelInvoke(string methodName) => invocations.RemoveAll(i => i.method.Name == methodName);
+
         private void AddInvocation(string methodName, float time, float repeatRate)
         {
             MethodInfo method = Messages.Find(GetType(), methodName);

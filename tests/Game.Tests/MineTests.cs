@@ -28,7 +28,8 @@ namespace Game.Tests
         [Fact]
         public void AMineArmsNearThePlayerChasesItAndExplodes()
         {
-            HomingMine mine = Lay(FirstMine(), 2.5f, -3.5f);
+            GameObject model = FirstMine();
+            HomingMine mine = Lay(model, 2.5f, -3.5f);
             RunUntil(() => mine.currentState == HomingMine.MineState.Charging, 0.1f, "the mine arming");
             Assert.True(mine.transform.Find("ChargeGlow").gameObject.activeSelf);
             RunUntil(() => mine.currentState == HomingMine.MineState.Seeking, 1f, "the mine charged");
@@ -36,6 +37,13 @@ namespace Game.Tests
             RunUntil(() => mine == null, 1f, "the mine reaching the player");
             Assert.Equal(80f, Health.CurrentHealth);
             Assert.True(Logged("[CameraShake] TriggerShake llamado. Duración: 0.2, Magnitud: 0.15."));
+
+            // A mine that leaves the view for a moment, within its off-screen margin, and comes back stays.
+            model.transform.position = new Vector3(-9.6f, 4.5f, 0f);
+            Run(0.5f);
+            model.transform.position = new Vector3(-8f, 4.5f, 0f);
+            Run(2f);
+            Assert.True(model != null);
         }
 
         [Fact]
