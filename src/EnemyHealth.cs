@@ -337,9 +337,9 @@ public class EnemyHealth : MonoBehaviour, IDamageable, IBattable
         
         // Fallback: determinar por tag
         string tag = gameObject.tag.ToLower();
-        // The tag is only used when it is something other than the generic "enemy" tag. That tag
-        // would say nothing about the category.
-        if (tag != "enemy")
+        // The tag is only used when it is something other than the generic "enemy" tag or Unity's
+        // default "Untagged". Those would say nothing about the category.
+        if (tag != "enemy" && tag != "untagged")
         {
             return tag;
         }
@@ -905,8 +905,8 @@ public class EnemyHealth : MonoBehaviour, IDamageable, IBattable
         // Aplicar rotación si está habilitada - SOLO velocidad angular inicial (como el jugador)
         if (actualSpinSpeed != 0f)
         {
-            rb.angularVelocity = actualSpinSpeed * Mathf.Deg2Rad; // Convertir grados a radianes
-            Debug.Log($"<color=yellow>Angular velocity aplicada: {rb.angularVelocity} rad/s</color>");
+            rb.angularVelocity = actualSpinSpeed; // Rigidbody2D usa grados por segundo
+            Debug.Log($"<color=yellow>Angular velocity aplicada: {rb.angularVelocity}°/s</color>");
         }
         
         float timer = 0f;
@@ -927,7 +927,7 @@ public class EnemyHealth : MonoBehaviour, IDamageable, IBattable
             if (actualSpinSpeed != 0f) // Usar variable en lugar de knockbackSpinSpeed
             {
                 float currentAngularVelocity = actualSpinSpeed * speedMultiplier;
-                rb.angularVelocity = currentAngularVelocity * Mathf.Deg2Rad;
+                rb.angularVelocity = currentAngularVelocity;
                 
                 // Log cada 0.5 segundos para ver la curva funcionando
                 if (Mathf.FloorToInt(timer * 10) % 5 == 0)

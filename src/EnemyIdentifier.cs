@@ -185,18 +185,19 @@ public class EnemyIdentifier : MonoBehaviour
         // becomes "boss".
         string name = gameObject.name.ToLower();
         
+        // "miniboss" goes before "boss", which every miniboss name also contains.
+        if (name.Contains("miniboss")) return "miniboss";
         if (name.Contains("boss")) return "boss";
         if (name.Contains("elite")) return "elite";
         if (name.Contains("heavy")) return "heavy";
         if (name.Contains("flying")) return "flying";
-        if (name.Contains("miniboss")) return "miniboss";
         
         return "basic";
     }
     
     /// <summary>
     /// Each step is tried only when the one before gives nothing specific. "basic" from the type
-    /// and "enemy" from the tag are treated as no information and passed on.
+    /// and "enemy" or "untagged" from the tag are treated as no information and passed on.
     /// </summary>
     private string GetRewardCategoryHybrid()
     {
@@ -222,8 +223,9 @@ public class EnemyIdentifier : MonoBehaviour
         
         // 3. Intentar obtener del tag
         string tagCategory = gameObject.tag.ToLower();
-        // Compared after lower-casing, so both "Enemy" and "enemy" tags skip to the name check.
-        if (tagCategory != "enemy")
+        // Compared after lower-casing, so "Enemy", "enemy" and Unity's default "Untagged" skip to
+        // the name check.
+        if (tagCategory != "enemy" && tagCategory != "untagged")
         {
             return tagCategory;
         }

@@ -45,5 +45,25 @@ namespace Game.Tests
             Run(0.1f);
             Assert.True(Find<GameManager>().Score >= 20);
         }
+
+        [Fact]
+        public void ABattedEnemyThatHitsNothingSpinsAwayAtItsSpinSpeed()
+        {
+            StartScene("SampleScene");
+            SteerTo(8f);
+            RunUntil(() => Enemies.Count == 3, 5f, "the first wave");
+            GameObject batted = Enemies.OrderBy(e => e.transform.position.x).Last();
+            foreach (GameObject other in Enemies.Where(e => e != batted)) other.GetComponent<EnemyHealth>().TakeDamage(1000f);
+            // Its flight made short enough to end on screen, so the knockback follows.
+            Play.Build.Set(batted.GetComponent<EnemyHealth>(), "battedLifetime", 0.1f);
+            SteerTo(batted.transform.position.x + 1.1f);
+            RunUntil(() => batted.transform.position.y < -2.6f, 8f, "the drone coming down");
+
+            Do("press Deflect");
+            RunUntil(() => Logged("Aplicando efecto de alejamiento + spin"), 1f, "the knockback");
+            Run(0.05f);
+            // 720 degrees a second by default, eased by the knockback's curve.
+            Assert.InRange(Mathf.Abs(batted.GetComponent<Rigidbody2D>().angularVelocity), 300f, 720f);
+        }
     }
 }

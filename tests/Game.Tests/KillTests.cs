@@ -32,7 +32,7 @@ namespace Game.Tests
             StartScene("SampleScene");
             SteerTo(8f);
             RunUntil(() => Enemies.Count == 3, 5f, "the first wave");
-            GameObject stunned = Enemies[0], cut = Enemies[1];
+            GameObject stunned = Enemies[0], cut = Enemies[1], miniboss = Enemies[2];
             stunned.GetComponent<Stunnable>().TriggerStun(1f);
             float y = stunned.transform.position.y;
             Run(0.5f);
@@ -48,6 +48,12 @@ namespace Game.Tests
             Run(0.3f);
             Assert.True(right.position.x - left.position.x > 1f);
             RunUntil(() => piece == null, 1f, "the halves exploding");
+
+            // An enemy named a miniboss and identified by its name is rewarded as a miniboss, not as a boss.
+            miniboss.name = "MiniBossDrone";
+            miniboss.GetComponent<EnemyIdentifier>().preferredMethod = EnemyIdentificationMethod.Name;
+            miniboss.GetComponent<EnemyHealth>().TakeDamage(1000f);
+            Assert.True(Logged("categoría 'miniboss'"));
         }
     }
 }
