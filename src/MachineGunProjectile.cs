@@ -175,8 +175,8 @@ public class MachineGunProjectile : MonoBehaviour
         // If the collision is with an environment tile, try to get the actual normal
         if(collision.CompareTag("Environment"))
         {
-             // Cast a ray backwards along the velocity to find the normal of the surface we hit
-             RaycastHit2D hit = Physics2D.Raycast(transform.position, -rb.linearVelocity.normalized, 2f, hitLayers);
+             // Cast a ray along the velocity from one unit behind to find the normal of the surface we hit
+             RaycastHit2D hit = Physics2D.Raycast((Vector2)transform.position - rb.linearVelocity.normalized, rb.linearVelocity.normalized, 2f, hitLayers);
              if (hit.collider != null)
              {
                  normal = hit.normal;

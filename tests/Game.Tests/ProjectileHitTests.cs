@@ -156,6 +156,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AMachineGunBulletWithABounceLeftGlancesOffAWall()
+        {
+            GameObject bulletPrefab = ShotPrefab<MachineGunProjectile>("Bullet", "PlayerProjectile", "Untagged");
+            EngineHost.Build(() =>
+            {
+                MakeCamera();
+                var wall = new GameObject("Wall") { tag = "Environment", layer = Layer("Enemy") };
+                wall.transform.position = new Vector3(3f, 0f, 0f);
+                wall.AddComponent<CapsuleCollider2D>().size = new Vector2(1f, 8f);
+            });
+            Run(0.1f);
+
+            // Up and to the right into the wall's left face: it goes on up, to the left.
+            GameObject bullet = Object.Instantiate(bulletPrefab, Vector3.zero, Quaternion.identity);
+            bullet.GetComponent<MachineGunProjectile>().Initialize(5f, 0f, null, 1 << Layer("Enemy"), new Vector2(10f, 10f), 1);
+            Run(0.4f);
+
+            Vector2 velocity = bullet.GetComponent<Rigidbody2D>().linearVelocity;
+            Assert.Equal(-10f, velocity.x, 3);
+            Assert.Equal(10f, velocity.y, 3);
+        }
+
+        [Fact]
         public void ABossInADeflectingStateSendsThePlasmaBackAtThePlayer()
         {
             GameObject plasmaPrefab = EngineHost.Prefab("Plasma", go =>
