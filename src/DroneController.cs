@@ -117,6 +117,7 @@ public class DroneController : MonoBehaviour
     private Transform currentTarget;
     private float baseAngle; // Ángulo base asignado por el DroneManager
     private int droneIndex; // Índice de este drone
+    public int DroneIndex => droneIndex;
     private float currentAngle; // Ángulo orbital actual
     private float lastFireTime;
     private float lastLaserActivationTime; // Timestamp de última activación de láser
@@ -372,9 +373,9 @@ public class DroneController : MonoBehaviour
         {
             // Calcular posición orbital actual
             UpdateDynamicOrbitRadius();
-            // While returning, the orbit angle advances at half the normal rate, so the target
-            // point differs from the one the orbital state computes.
-            float smoothOrbitSpeed = Time.time * orbitSpeed * 0.5f; // Velocidad más lenta al regresar
+            // The same angle as the orbital state, so the drone returns to the point where its
+            // orbit goes on.
+            float smoothOrbitSpeed = Time.time * orbitSpeed;
             currentAngle = baseAngle + smoothOrbitSpeed;
             
             while (currentAngle >= 360f) currentAngle -= 360f;

@@ -124,8 +124,10 @@ public class DroneManager : MonoBehaviour
 
         for (int i = 0; i < count; i++)
         {
-            // Calcular la próxima posición según cuántos drones tenemos actualmente
-            int currentDroneCount = activeDrones.Count;
+            // Calcular la próxima posición: el primer índice que ningún drone activo ocupa, así un
+            // hueco dejado por OnDroneDestroyed se vuelve a llenar
+            int currentDroneCount = 0;
+            while (activeDrones.Exists(d => d != null && d.DroneIndex == currentDroneCount)) currentDroneCount++;
             // Stops early when no angle is left, so the final count can be below the target; the
             // next refresh tries again only once the level changes.
             if (currentDroneCount >= dronePositionAngles.Length)

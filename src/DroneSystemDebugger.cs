@@ -205,9 +205,11 @@ public class DroneSystemDebugger : MonoBehaviour
     }
     
     /// <summary>
-    /// The context menu cannot pass the int argument, so this entry does not actually set level 1.
+    /// The context menu cannot pass an argument, so its entry calls this with level 1.
     /// </summary>
     [ContextMenu("Set Drone Level 1")]
+    public void SetDroneLevel1() => SetDroneLevel(1);
+
     public void SetDroneLevel(int level)
     {
         if (playerStats == null)

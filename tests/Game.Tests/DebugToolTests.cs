@@ -41,6 +41,10 @@ namespace Game.Tests
             Assert.Equal(2, EngineHost.FindAll<DroneController>().Count());
             Do("key Alpha4");
             Assert.Equal(3, EngineHost.FindAll<DroneController>().Count());
+            // The middle drone lost, a refresh puts its replacement in the freed place, not on the third.
+            Object.Destroy(EngineHost.FindAll<DroneController>().Single(d => d.DroneIndex == 1).gameObject);
+            Do("wait 0.1", "key R");
+            Assert.Contains("Drone 2 spawneado en ángulo -45°", LastLog("spawneado en ángulo"));
             Do("key Alpha1");
             Assert.Single(EngineHost.FindAll<DroneController>());
             Do("key R", "key D");

@@ -118,6 +118,16 @@ namespace Game.Tests
             Assert.True(locked == null || Vector2.Distance(drone.transform.position, locked.position) < distance);
             Do("release LockOn");
             Assert.True(LongRun.Until(() => Logged("Regresando a órbita"), 1f));
+            // It flies back onto its orbit and goes on along it, with no jump past the return's half-unit tolerance.
+            Vector3 last = drone.transform.position;
+            float step = 0f;
+            LongRun.Until(() => false, 3f, () =>
+            {
+                EngineHost.Frame();
+                step = Mathf.Max(step, Vector3.Distance(last, drone.transform.position));
+                last = drone.transform.position;
+            });
+            Assert.InRange(step, 0f, 0.55f);
         }
 
         [Fact]
