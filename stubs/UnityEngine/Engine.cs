@@ -189,24 +189,32 @@ namespace UnityEngine
 
         private static void DestroyGameObject(GameObject go)
         {
-            if (go.isDestroyed) return;
+            if (go.isDestroyed || destroying.Contains(go)) return;
             if (go.activeInHierarchy) Deactivate(go);
-            DestroyTree(go);
+            var gone = new List<Object>();
+            DestroyTree(go, gone);
+            // As in Unity, the tree's objects stay readable until every one of its OnDestroy calls has run.
+            foreach (Object o in gone) { o.isDestroyed = true; destroying.Remove(o); }
             go.transform.parentTransform?.children.Remove(go.transform);
             go.transform.parentTransform = null;
         }
 
-        private static void DestroyTree(GameObject go)
+        private static void DestroyTree(GameObject go, List<Object> gone)
         {
-            foreach (Transform child in go.transform.children.ToArray()) DestroyTree(child.gameObject);
+            destroying.Add(go);
+            foreach (Transform child in go.transform.children.ToArray()) DestroyTree(child.gameObject, gone);
             foreach (Component c in go.components.ToArray()) DestroyComponent(c, false);
-            go.isDestroyed = true;
+            gone.AddRange(go.components);
+            gone.Add(go);
             objects.Remove(go);
         }
 
+        /// <summary>What is being destroyed and not yet marked so, that a second destroy leaves alone.</summary>
+        private static readonly HashSet<Object> destroying = new HashSet<Object>();
+
         private static void DestroyComponent(Component c, bool alone)
         {
-            if (c.isDestroyed) return;
+            if (c.isDestroyed || !destroying.Add(c)) return;
             if (c is MonoBehaviour mb)
             {
                 mb.StopAllCoroutines();
@@ -220,8 +228,10 @@ namespace UnityEngine
                 behaviours.Remove(mb);
             }
             ComponentDestroyed?.Invoke(c);
-            if (alone) c.gameObject.components.Remove(c);
+            if (!alone) return;
+            c.gameObject.components.Remove(c);
             c.isDestroyed = true;
+            destroying.Remove(c);
         }
 
         /// <summary>Subsystems (physics) forget a component here.</summary>

@@ -58,8 +58,8 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get => parentTransform == null ? localPos : parentTransform.TransformPoint(localPos);
-            set => localPos = parentTransform == null ? value : parentTransform.InverseTransformPoint(value);
+            get => isDestroyed ? throw new MissingReferenceException(this) : parentTransform == null ? localPos : parentTransform.TransformPoint(localPos);
+            set => localPos = isDestroyed ? throw new MissingReferenceException(this) : parentTransform == null ? value : parentTransform.InverseTransformPoint(value);
         }
 
         public Quaternion rotation

@@ -71,6 +71,12 @@ namespace Game.Tests
             }, 5f, "the tracer's aim");
             // The prefab's rate of 10, up to twice that (maxIntensityMultiplier) at the end of the aim.
             Assert.InRange(most, 18f, 20f);
+
+            // At its next aim the player is destroyed while the laser shows: the laser stops following, with no error.
+            RunUntil(() => tracer.GetCurrentState() == TracerMovement.TracerState.Aiming && tracer.GetComponent<LineRenderer>().enabled, 10f, "the next aim");
+            UnityEngine.Object.Destroy(GameObject.FindWithTag("Player"));
+            Run(0.1f);
+            Assert.DoesNotContain(EngineHost.Log, l => l.type == LogType.Exception);
         }
 
         [Fact]
