@@ -388,9 +388,9 @@ public class BossHealth : MonoBehaviour, IDamageable
             return bossData.GetRewardCategory();
         }
 
-        // 3. Intentar determinar basado en tag
+        // 3. Intentar determinar basado en tag (Unity's default "Untagged" says nothing either)
         string tag = gameObject.tag.ToLower();
-        if (tag != "enemy")
+        if (tag != "enemy" && tag != "untagged")
         {
             return tag; // Si tiene tag específico, usarlo
         }
