@@ -85,11 +85,11 @@ public class BossFloatingAnimation : MonoBehaviour
         }
         else if (!shouldPause && isCurrentlyPaused)
         {
-            // Just became unpaused - the sine goes on from Time.time, so the base moves by the bob's
-            // offset now and the boss resumes from where it stands, with no vertical jump
+            // Just became unpaused - the sine goes on from Time.time with the start offset kept, so
+            // the base moves by the bob's offset now and the boss resumes from where it stands,
+            // with no vertical jump
             isCurrentlyPaused = false;
-            initialPosition = new Vector3(transform.position.x, transform.position.y - Mathf.Sin(((useFixedUpdate ? Time.fixedTime : Time.time) + timeOffset) * floatSpeed * 2f * Mathf.PI) * floatAmplitude, initialPosition.z);
-            timeOffset = startOffset; // The start offset is kept, so bosses stay out of step
+            initialPosition = new Vector3(transform.position.x, transform.position.y - FloatOffset(), initialPosition.z);
         }
 
         if (isCurrentlyPaused) return;
@@ -144,12 +144,7 @@ public class BossFloatingAnimation : MonoBehaviour
 
     private void ApplyFloatingMovement()
     {
-        // Calculate sine wave for smooth up and down movement
-        float time = useFixedUpdate ? Time.fixedTime : Time.time;
-        // floatSpeed is in cycles per second. For example, 1.5 gives a full up and down bob every
-        // 0.67 seconds, spanning plus or minus the amplitude.
-        float sineValue = Mathf.Sin((time + timeOffset) * floatSpeed * 2f * Mathf.PI);
-        float verticalOffset = sineValue * floatAmplitude;
+        float verticalOffset = FloatOffset();
 
         // Apply floating movement
         Vector3 newPosition = new Vector3(
@@ -159,6 +154,19 @@ public class BossFloatingAnimation : MonoBehaviour
         );
 
         transform.position = newPosition;
+    }
+
+    /// <summary>
+    /// The bob's height above its centre at this moment.
+    /// </summary>
+    private float FloatOffset()
+    {
+        // Calculate sine wave for smooth up and down movement
+        float time = useFixedUpdate ? Time.fixedTime : Time.time;
+        // floatSpeed is in cycles per second. For example, 1.5 gives a full up and down bob every
+        // 0.67 seconds, spanning plus or minus the amplitude.
+        float sineValue = Mathf.Sin((time + timeOffset) * floatSpeed * 2f * Mathf.PI);
+        return sineValue * floatAmplitude;
     }
 
     /// <summary>
@@ -194,8 +202,7 @@ public class BossFloatingAnimation : MonoBehaviour
         else if (!paused && isCurrentlyPaused)
         {
             isCurrentlyPaused = false;
-            initialPosition = new Vector3(transform.position.x, transform.position.y - Mathf.Sin(((useFixedUpdate ? Time.fixedTime : Time.time) + timeOffset) * floatSpeed * 2f * Mathf.PI) * floatAmplitude, initialPosition.z);
-            timeOffset = startOffset;
+            initialPosition = new Vector3(transform.position.x, transform.position.y - FloatOffset(), initialPosition.z);
         }
     }
 
