@@ -96,10 +96,10 @@ public class SkillTreeManager : MonoBehaviour
         }
 
         // Ordenar nodos por tier y posición en cada branch
-        foreach (var branchNodes in nodesByBranch.Keys.ToList())
+        foreach (var branch in nodesByBranch.Keys.ToList())
         {
             // Orders by the tier enum's underlying value, then by horizontal position.
-            nodesByBranch[branchNodes] = nodesByBranch[branchNodes]
+            nodesByBranch[branch] = nodesByBranch[branch]
                 .OrderBy(n => n.tier)
                 .ThenBy(n => n.horizontalPosition)
                 .ToList();
