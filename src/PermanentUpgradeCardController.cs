@@ -584,15 +584,15 @@ public class PermanentUpgradeCardController : MonoBehaviour
         }
 
         // O grid layout si lo tiene
-        var verticalLayout = currencyContainer.GetComponent<GridLayoutGroup>();
-        if (verticalLayout != null)
+        var gridLayout = currencyContainer.GetComponent<GridLayoutGroup>();
+        if (gridLayout != null)
         {
-            verticalLayout.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+            gridLayout.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
             // Three fixed columns, one per currency type: gold, crystals and essence.
-            verticalLayout.constraintCount = 3;
-            verticalLayout.spacing = new Vector2(5f, 5f);
-            verticalLayout.cellSize = new Vector2(80f, 25f);
-            verticalLayout.childAlignment = TextAnchor.MiddleCenter;
+            gridLayout.constraintCount = 3;
+            gridLayout.spacing = new Vector2(5f, 5f);
+            gridLayout.cellSize = new Vector2(80f, 25f);
+            gridLayout.childAlignment = TextAnchor.MiddleCenter;
             
             if (enableDetailedLogging)
             {
