@@ -204,9 +204,7 @@ public class EnemyRewardSystem : MonoBehaviour
         float randomValue = Random.Range(minValue, maxValue);
         
         // RoundToInt rounds halves to even, so 2.5 becomes 2.
-        int calculatedAmount = Mathf.RoundToInt(randomValue);
-        
-        return calculatedAmount;
+        return Mathf.RoundToInt(randomValue);
     }
     
     /// <summary>
