@@ -613,13 +613,11 @@ public class BossMovement : MonoBehaviour
         float gizmoMinPatrolY = paddedMinY + currentBossHalfHeight; float gizmoMaxPatrolY = paddedMaxY - currentBossHalfHeight;
         if (gizmoMaxPatrolX < gizmoMinPatrolX) gizmoMaxPatrolX = gizmoMinPatrolX;
         if (gizmoMaxPatrolY < gizmoMinPatrolY) gizmoMaxPatrolY = gizmoMinPatrolY;
-        // The labels are swapped: the "bottom" corners sit at max Y. The four corners still form
-        // the same rectangle.
-        Vector3 bottomLeftPatrolArea = new Vector3(gizmoMinPatrolX, gizmoMaxPatrolY, cameraZ);
-        Vector3 bottomRightPatrolArea = new Vector3(gizmoMaxPatrolX, gizmoMaxPatrolY, cameraZ);
-        Vector3 topLeftPatrolArea = new Vector3(gizmoMinPatrolX, gizmoMinPatrolY, cameraZ);
-        Vector3 topRightPatrolArea = new Vector3(gizmoMaxPatrolX, gizmoMinPatrolY, cameraZ);
-        Gizmos.color = Color.cyan; Gizmos.DrawLine(bottomLeftPatrolArea, bottomRightPatrolArea); Gizmos.DrawLine(bottomRightPatrolArea, topRightPatrolArea); Gizmos.DrawLine(topRightPatrolArea, topLeftPatrolArea); Gizmos.DrawLine(topLeftPatrolArea, bottomLeftPatrolArea);
+        Vector3 topLeftPatrolArea = new Vector3(gizmoMinPatrolX, gizmoMaxPatrolY, cameraZ);
+        Vector3 topRightPatrolArea = new Vector3(gizmoMaxPatrolX, gizmoMaxPatrolY, cameraZ);
+        Vector3 bottomLeftPatrolArea = new Vector3(gizmoMinPatrolX, gizmoMinPatrolY, cameraZ);
+        Vector3 bottomRightPatrolArea = new Vector3(gizmoMaxPatrolX, gizmoMinPatrolY, cameraZ);
+        Gizmos.color = Color.cyan; Gizmos.DrawLine(topLeftPatrolArea, topRightPatrolArea); Gizmos.DrawLine(topRightPatrolArea, bottomRightPatrolArea); Gizmos.DrawLine(bottomRightPatrolArea, bottomLeftPatrolArea); Gizmos.DrawLine(bottomLeftPatrolArea, topLeftPatrolArea);
         if (Application.isPlaying && hasPatrolTarget && _currentState == BossMoveState.Patrolling) { Gizmos.color = Color.green; Gizmos.DrawSphere(currentPatrolTarget, 0.3f); Gizmos.DrawLine(transform.position, currentPatrolTarget); }
     }
 }
