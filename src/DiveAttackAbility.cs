@@ -115,12 +115,12 @@ public class DiveAttackAbility : BossAbilityBase
         Vector3 chargeTargetPos = (boss.transform.position - boss.transform.up * chargeBackDistance);
         float chargeTimer = 0f;
 
-        // Despite the name this holds a distance, not a time; dividing by speed gives seconds,
+        // Dividing the distance by the speed gives seconds,
         // e.g. 2 units at 3 units/s is about 0.67 s.
-        float chargeMoveDuration = Vector3.Distance(boss.transform.position, chargeTargetPos);
+        float chargeMoveDistance = Vector3.Distance(boss.transform.position, chargeTargetPos);
         // With zero or negative speed the estimate becomes float.MaxValue and only the distance
         // check ends the loop; with zero speed MoveTowards never advances, so the loop never ends.
-        float estimatedChargeDuration = chargeBackSpeed > 0 ? (chargeMoveDuration / chargeBackSpeed) : float.MaxValue;
+        float estimatedChargeDuration = chargeBackSpeed > 0 ? (chargeMoveDistance / chargeBackSpeed) : float.MaxValue;
 
         // Iniciar efecto de tambaleo para la carga
         if (boss.Movement != null && estimatedChargeDuration > 0)
@@ -299,16 +299,15 @@ public class DiveAttackAbility : BossAbilityBase
                 SpawnVFX(boss, castVFX, boss.transform.position, boss.transform.rotation);
             }
 
-            // Reuses the name of the window timer but counts the return move.
-            float postDiveTimer = 0f;
+            float returnTimer = 0f;
             Vector3 currentPosForReturn = boss.transform.position;
-            float returnMoveDuration = Vector3.Distance(currentPosForReturn, _originalPositionBeforeCharge);
-            float estimatedReturnDuration = returnSpeed > 0 ? (returnMoveDuration / returnSpeed) : float.MaxValue;
+            float returnMoveDistance = Vector3.Distance(currentPosForReturn, _originalPositionBeforeCharge);
+            float estimatedReturnDuration = returnSpeed > 0 ? (returnMoveDistance / returnSpeed) : float.MaxValue;
 
-            while (postDiveTimer < estimatedReturnDuration && Vector3.Distance(boss.transform.position, _originalPositionBeforeCharge) > 0.1f)
+            while (returnTimer < estimatedReturnDuration && Vector3.Distance(boss.transform.position, _originalPositionBeforeCharge) > 0.1f)
             {
                 boss.transform.position = Vector3.MoveTowards(boss.transform.position, _originalPositionBeforeCharge, returnSpeed * Time.deltaTime);
-                postDiveTimer += Time.deltaTime;
+                returnTimer += Time.deltaTime;
                 yield return null;
             }
             boss.transform.position = _originalPositionBeforeCharge; // Snap to original position
