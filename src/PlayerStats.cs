@@ -987,7 +987,7 @@ public class PlayerStats : MonoBehaviour
     /// streak. Call it once per hit, not to preview damage. The second tuple item is true exactly
     /// when a crit was rolled.
     /// </summary>
-    public (float finalDamage, bool nonCriticalDamageCrit) CalculateFinalDamage(float baseDamage, bool canCrit = true)
+    public (float finalDamage, bool wasCritical) CalculateFinalDamage(float baseDamage, bool canCrit = true)
     {
         float finalDamage = baseDamage;
         bool isCritical = false;
