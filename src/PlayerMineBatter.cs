@@ -186,10 +186,10 @@ public class PlayerMineBatter : MonoBehaviour
         if (deflectVFX != null)
         {
             // Both instances are parented to the player, so they follow it during the window.
-            GameObject deflectInstance = Instantiate(deflectVFX, transform.position, transform.rotation, transform);
+            Instantiate(deflectVFX, transform.position, transform.rotation, transform);
 
             // Instanciar un efecto adicional para el ataque especial
-            GameObject specialVfx = Instantiate(deflectVFX, transform.position + Vector3.up * 0.5f, transform.rotation, transform);
+            Instantiate(deflectVFX, transform.position + Vector3.up * 0.5f, transform.rotation, transform);
         }
 
         // Activar collider de deflect
