@@ -82,7 +82,7 @@ public class GhostCollider : MonoBehaviour
             // later branches.
             return;
         }
-        // --- NUEVA LÓGICA: Rayo del Trazador ---
+        // --- Lógica del Rayo del Trazador ---
         else if (((1 << other.gameObject.layer) & tracerLaserInterceptLayer) != 0)
         {
             Debug.Log("<color=magenta>Ghost ha interceptado un rayo de Trazador!</color>");

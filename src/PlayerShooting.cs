@@ -794,7 +794,7 @@ public class PlayerShooting : MonoBehaviour
 
         yield return new WaitForSeconds(tracerDuration);
 
-        // --- Added Nullcheck --- 
+        // --- Nullcheck --- 
         if (tracer != null)
         {
             tracer.enabled = false;
@@ -803,7 +803,7 @@ public class PlayerShooting : MonoBehaviour
         {
             Debug.LogWarning($"[ShowTracer {pointIndex}] Tracer was null before disabling!");
         }
-        // --- End Added Nullcheck ---
+        // --- End Nullcheck ---
         
         // Clear stored coroutine only if it's still valid
         if (activeTracerCoroutines != null && pointIndex >= 0 && pointIndex < activeTracerCoroutines.Count)
