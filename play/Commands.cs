@@ -1,4 +1,4 @@
-// The start's input lines (shared/DESIGN.md): each line is applied, then frames run as it asks.
+// The start's input lines: each line is applied, then frames run as it asks.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,4 @@
-// The start's SampleScene: the boss (J20). BossArrivalController brings the Guardian after the spawner's first
+// The start's SampleScene: the boss. BossArrivalController brings the Guardian after the spawner's first
 // wave cycle: BossController's AI over BossHealth's three phases, BossMovement and
 // BossFloatingAnimation, and its abilities as assets (laser, semicircle volley, dive); its charge
 // effects clean themselves up with ChargeVFXAutoDestroy.

@@ -1,4 +1,4 @@
-// The start's SampleScene: the drone companions (J19): DroneManager on the player with its drone prefab, and the
+// The start's SampleScene: the drone companions: DroneManager on the player with its drone prefab, and the
 // DroneSystemDebugger (keys D, 1-4, R).
 using UnityEngine;
 using static Play.Build;

@@ -1,7 +1,7 @@
 // The start's SampleScene: presentation and tools. The background (cloud layers, particles following the
-// player) and feedback (wing trails, the hull's visual anchor) (J21); the audio and music managers
-// with the options buttons that call them (J22); the tutorial popup (J23); the fonts (J24); the
-// debug tools (J25).
+// player) and feedback (wing trails, the hull's visual anchor); the audio and music managers
+// with the options buttons that call them; the tutorial popup; the fonts; the
+// debug tools.
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;

@@ -7,7 +7,7 @@ using static Play.Build;
 namespace Game.Tests
 {
     /// <summary>
-    /// J15: what the dash ghost meets in SampleScene (a boss shot, a tracer's laser, an enemy), with
+    /// What the dash ghost meets in SampleScene (a boss shot, a tracer's laser, an enemy), with
     /// the unlocks bought in an earlier session. The boss, its shot and the tracer are made here as
     /// small stand-ins for the scene's own.
     /// </summary>

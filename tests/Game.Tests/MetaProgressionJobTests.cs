@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>J1–J5: the main menu, the permanent upgrades bought from its cards and the hangar's, the reset, and the upgrades in a run.</summary>
+    /// <summary>The main menu, the permanent upgrades bought from its cards and the hangar's, the reset, and the upgrades in a run.</summary>
     public class MetaProgressionJobTests : GameTest
     {
         private static int Pref(string key) => PlayerPrefs.GetInt(key, -1);

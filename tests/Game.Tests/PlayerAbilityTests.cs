@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>J6 move, J7 dash, J8 shoot and lock on, through SampleScene as the start builds it.</summary>
+    /// <summary>Move, dash, shoot and lock on, through SampleScene as the start builds it.</summary>
     public class PlayerAbilityTests : GameTest
     {
         private const float RightEdge = 5f * 1920f / 1080f - 0.4f; // the view's half width less the ship's radius

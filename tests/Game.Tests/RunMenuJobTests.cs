@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>J16–J18 in SampleScene: the skill tree, levelling up, the pause menu and its store.</summary>
+    /// <summary>In SampleScene: the skill tree, levelling up, the pause menu and its store.</summary>
     public class RunMenuJobTests : GameTest
     {
         private PlayerStats StartRun(params (string, int)[] saved)
