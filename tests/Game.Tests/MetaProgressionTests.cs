@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>The main menu, the permanent upgrades bought from its cards and the hangar's, the reset, and the upgrades in a run.</summary>
-    public class MetaProgressionJobTests : GameTest
+    public class MetaProgressionTests : GameTest
     {
         private static int Pref(string key) => PlayerPrefs.GetInt(key, -1);
 

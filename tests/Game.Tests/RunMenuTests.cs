@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>In SampleScene: the skill tree, levelling up, the pause menu and its store.</summary>
-    public class RunMenuJobTests : GameTest
+    public class RunMenuTests : GameTest
     {
         private PlayerStats StartRun(params (string, int)[] saved)
         {
