@@ -65,7 +65,7 @@ namespace Play
         /// <summary>A store item: its root is the purchase button (the store selects the items' root buttons).</summary>
         static GameObject StoreItemPrefab() => EngineHost.Prefab("StoreItem", item =>
         {
-            ((RectTransform)item.AddComponent<RectTransform>()).sizeDelta = new Vector2(100f, 100f);
+            item.AddComponent<RectTransform>().sizeDelta = new Vector2(100f, 100f);
             item.AddComponent<Image>();
             var button = item.AddComponent<Button>();
             GameObject purchased = Ui("PurchasedOverlay", item.transform);
