@@ -69,9 +69,9 @@ namespace Play
                 go.layer = LayerMask.NameToLayer("Enemy");
                 go.tag = "Enemy";
                 go.AddComponent<Rigidbody2D>().isKinematic = true;
-                var body = go.AddComponent<CircleCollider2D>();
-                body.radius = 0.9f;
-                body.isTrigger = true;
+                var collider = go.AddComponent<CircleCollider2D>();
+                collider.radius = 0.9f;
+                collider.isTrigger = true;
                 // The sprite is a child: BossMovement shakes it on a stun, apart from the boss's position.
                 var sprite = Obj("Sprite", go.transform).AddComponent<SpriteRenderer>();
                 sprite.sprite = Sprite.Create("Guardian", new Vector2(2f, 2f));
