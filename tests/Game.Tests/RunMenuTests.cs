@@ -6,8 +6,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>J16–J18 in SampleScene: the skill tree, levelling up, the pause menu and its store.</summary>
-    public class RunMenuJobTests : GameTest
+    /// <summary>In SampleScene: the skill tree, levelling up, the pause menu and its store.</summary>
+    public class RunMenuTests : GameTest
     {
         private PlayerStats StartRun(params (string, int)[] saved)
         {
