@@ -265,7 +265,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Loads a scene: everything not kept by DontDestroyOnLoad goes, then the builder runs.</summary>
+        /// <summary>Unloads the scene: everything not kept by DontDestroyOnLoad goes.</summary>
         internal static void UnloadScene()
         {
             foreach (GameObject go in objects.ToArray())

@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine, written for this project: the UI (UnityEngine.UI): graphics that
 // keep their colour, images their fill and sprite, texts their text; selectables with their
 // interactable flag and navigation, buttons with onClick, sliders, scroll rects, layout groups as
-// holders of their settings; and Canvas, CanvasGroup, RectTransformUtility, with Sprite and
-// Material as plain assets (blank: nothing is drawn).
+// holders of their settings; and Canvas, CanvasGroup, RectTransformUtility (Sprite and Material,
+// plain blank assets, are in Rendering.cs).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
