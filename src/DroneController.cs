@@ -375,8 +375,7 @@ public class DroneController : MonoBehaviour
             UpdateDynamicOrbitRadius();
             // The same angle as the orbital state, so the drone returns to the point where its
             // orbit goes on.
-            float smoothOrbitSpeed = Time.time * orbitSpeed;
-            currentAngle = baseAngle + smoothOrbitSpeed;
+            currentAngle = baseAngle + Time.time * orbitSpeed;
             
             while (currentAngle >= 360f) currentAngle -= 360f;
             while (currentAngle < 0f) currentAngle += 360f;
@@ -408,8 +407,7 @@ public class DroneController : MonoBehaviour
             // The angle is derived from absolute time rather than accumulated. Drones with the
             // same orbitSpeed keep their baseAngle spacing, and orbitSpeed is in degrees per
             // second. Example: baseAngle 120, speed 30, Time.time 10 gives 420, wrapped to 60.
-            float orbitalSpeed = Time.time * orbitSpeed;
-            currentAngle = baseAngle + orbitalSpeed;
+            currentAngle = baseAngle + Time.time * orbitSpeed;
             
             while (currentAngle >= 360f) currentAngle -= 360f;
             while (currentAngle < 0f) currentAngle += 360f;
@@ -842,8 +840,7 @@ public class DroneController : MonoBehaviour
         Vector3 spriteForward = GetSpriteForwardDirection();
         
         // Calcular posición: centro del drone + offset en dirección forward
-        Vector3 dynamicFirePointLocalPosition = transform.position +  spriteForward * firePointOffset;
-        return dynamicFirePointLocalPosition;
+        return transform.position + spriteForward * firePointOffset;
     }
     
     /// <summary>
@@ -869,9 +866,7 @@ public class DroneController : MonoBehaviour
         }
         
         // Transformar la dirección local a espacio mundial usando la rotación del sprite
-        Vector3 worldForward = droneSprite.transform.TransformDirection(localForward);
-        
-        return worldForward;
+        return droneSprite.transform.TransformDirection(localForward);
     }
     
     
