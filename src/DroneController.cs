@@ -1022,10 +1022,10 @@ public class DroneController : MonoBehaviour
         if (laserLine == null || laserTarget == null) return;
         
         // Usar posición dinámica del firePoint (más preciso)
-        Vector3 dynamicFirePointLocalPosition = GetDynamicFirePointPosition();
+        Vector3 dynamicFirePointPosition = GetDynamicFirePointPosition();
         
         // Actualizar posiciones del láser
-        laserLine.SetPosition(0, dynamicFirePointLocalPosition);
+        laserLine.SetPosition(0, dynamicFirePointPosition);
         laserLine.SetPosition(1, laserTarget.position);
         
         // Efecto de parpadeo sutil
@@ -1047,7 +1047,7 @@ public class DroneController : MonoBehaviour
         if (activeLaserStartEffect != null && activeLaserStartEffect.transform.parent != firePoint)
         {
             // Solo actualizar si el efecto está en el mundo, no en el parent
-            activeLaserStartEffect.transform.position = dynamicFirePointLocalPosition;
+            activeLaserStartEffect.transform.position = dynamicFirePointPosition;
             if (droneSprite != null)
             {
                 activeLaserStartEffect.transform.rotation = droneSprite.transform.rotation;
@@ -1058,10 +1058,10 @@ public class DroneController : MonoBehaviour
         {
             activeLaserEndEffect.transform.position = laserTarget.position;
             // Rotar el efecto hacia el drone para efectos direccionales
-            Vector3 directionToDrone = (laserTarget.position - dynamicFirePointLocalPosition).normalized;
+            Vector3 beamDirection = (laserTarget.position - dynamicFirePointPosition).normalized;
             // Points the effect's up axis back toward the fire point while keeping it in the 2D
             // plane.
-            activeLaserEndEffect.transform.rotation = Quaternion.LookRotation(Vector3.forward, -directionToDrone);
+            activeLaserEndEffect.transform.rotation = Quaternion.LookRotation(Vector3.forward, -beamDirection);
         }
     }
     
@@ -1580,10 +1580,10 @@ public class DroneController : MonoBehaviour
         if (isLaserActive && laserTarget != null)
         {
             // Línea del láser activo usando FirePoint dinámico
-            Vector3 dynamicFirePointLocalPosition = GetDynamicFirePointPosition();
+            Vector3 dynamicFirePointPosition = GetDynamicFirePointPosition();
             
             Gizmos.color = Color.red;
-            Gizmos.DrawLine(dynamicFirePointLocalPosition, laserTarget.position);
+            Gizmos.DrawLine(dynamicFirePointPosition, laserTarget.position);
             
             // Punto de impacto
             Gizmos.color = Color.magenta;
@@ -1591,7 +1591,7 @@ public class DroneController : MonoBehaviour
             
             // Dirección del drone
             Gizmos.color = Color.cyan;
-            Gizmos.DrawWireSphere(dynamicFirePointLocalPosition, 0.1f);
+            Gizmos.DrawWireSphere(dynamicFirePointPosition, 0.1f);
         }
         else if (hasValidTarget && currentTarget != null)
         {
@@ -1716,7 +1716,7 @@ public class DroneController : MonoBehaviour
             // Mostrar posición del FirePoint dinámico
             if (useDynamicFirePoint)
             {
-                Vector3 dynamicFirePointLocalPosition = GetDynamicFirePointPosition();
+                Vector3 dynamicFirePointPosition = GetDynamicFirePointPosition();
                 
                 // Color del firePoint - ajustado según estado del drone
                 if (hasAttackTarget && requirePerfectAlignment)
@@ -1732,10 +1732,10 @@ public class DroneController : MonoBehaviour
                     Gizmos.color = Color.yellow;
                 }
                 
-                Gizmos.DrawWireSphere(dynamicFirePointLocalPosition, 0.08f);
+                Gizmos.DrawWireSphere(dynamicFirePointPosition, 0.08f);
                 
                 // Línea desde centro a firePoint
-                Gizmos.DrawLine(transform.position, dynamicFirePointLocalPosition);
+                Gizmos.DrawLine(transform.position, dynamicFirePointPosition);
             }
         }
     }
