@@ -126,17 +126,17 @@ public class DroneManager : MonoBehaviour
         {
             // Calcular la próxima posición: el primer índice que ningún drone activo ocupa, así un
             // hueco dejado por OnDroneDestroyed se vuelve a llenar
-            int currentDroneCount = 0;
-            while (activeDrones.Exists(d => d != null && d.DroneIndex == currentDroneCount)) currentDroneCount++;
+            int droneIndex = 0;
+            while (activeDrones.Exists(d => d != null && d.DroneIndex == droneIndex)) droneIndex++;
             // Stops early when no angle is left, so the final count can be below the target; the
             // next refresh tries again only once the level changes.
-            if (currentDroneCount >= dronePositionAngles.Length)
+            if (droneIndex >= dronePositionAngles.Length)
             {
                 Debug.LogWarning($"DroneManager: No hay más posiciones de drone definidas. Máximo: {dronePositionAngles.Length}");
                 break;
             }
 
-            float angle = dronePositionAngles[currentDroneCount];
+            float angle = dronePositionAngles[droneIndex];
             
             // Calcular posición inicial del drone
             Vector3 dronePosition = new Vector3(
@@ -153,9 +153,9 @@ public class DroneManager : MonoBehaviour
             DroneController droneController = droneObj.GetComponent<DroneController>();
             if (droneController != null)
             {
-                droneController.Initialize(playerTransform, angle, currentDroneCount);
+                droneController.Initialize(playerTransform, angle, droneIndex);
                 activeDrones.Add(droneController);
-                Debug.Log($"<color=green>Drone {currentDroneCount + 1} spawneado en ángulo {angle}°</color>");
+                Debug.Log($"<color=green>Drone {droneIndex + 1} spawneado en ángulo {angle}°</color>");
             }
             else
             {
