@@ -120,17 +120,16 @@ public class DroneSystemDebugger : MonoBehaviour
         }
         
         // Verificar configuración calculada
-        var manager = droneManager as DroneManager;
-        if (manager != null)
+        if (droneManager != null)
         {
             // Usar reflexión para acceder al método privado (solo para debug)
-            var method = manager.GetType().GetMethod("GetTargetDroneCount", 
+            var method = droneManager.GetType().GetMethod("GetTargetDroneCount", 
                 System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             if (method != null && playerStats != null)
             {
                 try
                 {
-                    int targetCount = (int)method.Invoke(manager, null);
+                    int targetCount = (int)method.Invoke(droneManager, null);
                     report.AppendLine($"   Target count (nivel {playerStats.droneLevel}): {targetCount}");
                 }
                 catch (System.Exception e)
