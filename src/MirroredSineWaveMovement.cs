@@ -66,11 +66,11 @@ public class MirroredSineWaveMovement : MonoBehaviour
     {
         // Adds the half height, so this is the top edge; the enemy dies only when its whole body
         // is below the bottom edge plus offscreenBuffer.
-        float enemyBottomY = transform.position.y + enemyHalfHeight;
+        float enemyTopY = transform.position.y + enemyHalfHeight;
         float enemyLeftX = transform.position.x - enemyHalfWidth;
         float enemyRightX = transform.position.x + enemyHalfWidth;
         
-        if (enemyBottomY < screenBottomY - offscreenBuffer || 
+        if (enemyTopY < screenBottomY - offscreenBuffer || 
             enemyRightX < screenLeftX - offscreenBuffer || 
             enemyLeftX > screenRightX + offscreenBuffer)
         {
