@@ -97,9 +97,7 @@ public class MultiProjectileShooter : MonoBehaviour
             return;
         }
 
-        Quaternion rotation = firePoint.rotation;
-
-        Instantiate(projectileToInstantiate, firePoint.position, rotation);
+        Instantiate(projectileToInstantiate, firePoint.position, firePoint.rotation);
 
         // Play shoot sound
         if (shootSounds != null && shootSounds.Count > 0 && AudioManager.Instance != null)
