@@ -375,8 +375,7 @@ public class DroneController : MonoBehaviour
             UpdateDynamicOrbitRadius();
             // The same angle as the orbital state, so the drone returns to the point where its
             // orbit goes on.
-            float smoothOrbitSpeed = Time.time * orbitSpeed;
-            currentAngle = baseAngle + smoothOrbitSpeed;
+            currentAngle = baseAngle + Time.time * orbitSpeed;
             
             while (currentAngle >= 360f) currentAngle -= 360f;
             while (currentAngle < 0f) currentAngle += 360f;
@@ -408,8 +407,7 @@ public class DroneController : MonoBehaviour
             // The angle is derived from absolute time rather than accumulated. Drones with the
             // same orbitSpeed keep their baseAngle spacing, and orbitSpeed is in degrees per
             // second. Example: baseAngle 120, speed 30, Time.time 10 gives 420, wrapped to 60.
-            float orbitalSpeed = Time.time * orbitSpeed;
-            currentAngle = baseAngle + orbitalSpeed;
+            currentAngle = baseAngle + Time.time * orbitSpeed;
             
             while (currentAngle >= 360f) currentAngle -= 360f;
             while (currentAngle < 0f) currentAngle += 360f;
@@ -842,8 +840,7 @@ public class DroneController : MonoBehaviour
         Vector3 spriteForward = GetSpriteForwardDirection();
         
         // Calcular posición: centro del drone + offset en dirección forward
-        Vector3 dynamicFirePointLocalPosition = transform.position +  spriteForward * firePointOffset;
-        return dynamicFirePointLocalPosition;
+        return transform.position + spriteForward * firePointOffset;
     }
     
     /// <summary>
@@ -869,9 +866,7 @@ public class DroneController : MonoBehaviour
         }
         
         // Transformar la dirección local a espacio mundial usando la rotación del sprite
-        Vector3 worldForward = droneSprite.transform.TransformDirection(localForward);
-        
-        return worldForward;
+        return droneSprite.transform.TransformDirection(localForward);
     }
     
     
@@ -1027,10 +1022,10 @@ public class DroneController : MonoBehaviour
         if (laserLine == null || laserTarget == null) return;
         
         // Usar posición dinámica del firePoint (más preciso)
-        Vector3 dynamicFirePointLocalPosition = GetDynamicFirePointPosition();
+        Vector3 dynamicFirePointPosition = GetDynamicFirePointPosition();
         
         // Actualizar posiciones del láser
-        laserLine.SetPosition(0, dynamicFirePointLocalPosition);
+        laserLine.SetPosition(0, dynamicFirePointPosition);
         laserLine.SetPosition(1, laserTarget.position);
         
         // Efecto de parpadeo sutil
@@ -1052,7 +1047,7 @@ public class DroneController : MonoBehaviour
         if (activeLaserStartEffect != null && activeLaserStartEffect.transform.parent != firePoint)
         {
             // Solo actualizar si el efecto está en el mundo, no en el parent
-            activeLaserStartEffect.transform.position = dynamicFirePointLocalPosition;
+            activeLaserStartEffect.transform.position = dynamicFirePointPosition;
             if (droneSprite != null)
             {
                 activeLaserStartEffect.transform.rotation = droneSprite.transform.rotation;
@@ -1063,10 +1058,10 @@ public class DroneController : MonoBehaviour
         {
             activeLaserEndEffect.transform.position = laserTarget.position;
             // Rotar el efecto hacia el drone para efectos direccionales
-            Vector3 directionToDrone = (laserTarget.position - dynamicFirePointLocalPosition).normalized;
+            Vector3 beamDirection = (laserTarget.position - dynamicFirePointPosition).normalized;
             // Points the effect's up axis back toward the fire point while keeping it in the 2D
             // plane.
-            activeLaserEndEffect.transform.rotation = Quaternion.LookRotation(Vector3.forward, -directionToDrone);
+            activeLaserEndEffect.transform.rotation = Quaternion.LookRotation(Vector3.forward, -beamDirection);
         }
     }
     
@@ -1585,10 +1580,10 @@ public class DroneController : MonoBehaviour
         if (isLaserActive && laserTarget != null)
         {
             // Línea del láser activo usando FirePoint dinámico
-            Vector3 dynamicFirePointLocalPosition = GetDynamicFirePointPosition();
+            Vector3 dynamicFirePointPosition = GetDynamicFirePointPosition();
             
             Gizmos.color = Color.red;
-            Gizmos.DrawLine(dynamicFirePointLocalPosition, laserTarget.position);
+            Gizmos.DrawLine(dynamicFirePointPosition, laserTarget.position);
             
             // Punto de impacto
             Gizmos.color = Color.magenta;
@@ -1596,7 +1591,7 @@ public class DroneController : MonoBehaviour
             
             // Dirección del drone
             Gizmos.color = Color.cyan;
-            Gizmos.DrawWireSphere(dynamicFirePointLocalPosition, 0.1f);
+            Gizmos.DrawWireSphere(dynamicFirePointPosition, 0.1f);
         }
         else if (hasValidTarget && currentTarget != null)
         {
@@ -1721,7 +1716,7 @@ public class DroneController : MonoBehaviour
             // Mostrar posición del FirePoint dinámico
             if (useDynamicFirePoint)
             {
-                Vector3 dynamicFirePointLocalPosition = GetDynamicFirePointPosition();
+                Vector3 dynamicFirePointPosition = GetDynamicFirePointPosition();
                 
                 // Color del firePoint - ajustado según estado del drone
                 if (hasAttackTarget && requirePerfectAlignment)
@@ -1737,10 +1732,10 @@ public class DroneController : MonoBehaviour
                     Gizmos.color = Color.yellow;
                 }
                 
-                Gizmos.DrawWireSphere(dynamicFirePointLocalPosition, 0.08f);
+                Gizmos.DrawWireSphere(dynamicFirePointPosition, 0.08f);
                 
                 // Línea desde centro a firePoint
-                Gizmos.DrawLine(transform.position, dynamicFirePointLocalPosition);
+                Gizmos.DrawLine(transform.position, dynamicFirePointPosition);
             }
         }
     }
