@@ -122,8 +122,7 @@ public class DamageNumber : MonoBehaviour
         while (elapsedTime < punchDuration)
         {
             float t = elapsedTime / punchDuration;
-            Vector3 scale = Vector3.Lerp(criticalScale, maxPunchScale, t);
-            transform.localScale = scale;
+            transform.localScale = Vector3.Lerp(criticalScale, maxPunchScale, t);
             
             elapsedTime += Time.deltaTime;
             yield return null;
@@ -134,8 +133,7 @@ public class DamageNumber : MonoBehaviour
         while (elapsedTime < punchDuration)
         {
             float t = elapsedTime / punchDuration;
-            Vector3 scale = Vector3.Lerp(maxPunchScale, criticalScale, t);
-            transform.localScale = scale;
+            transform.localScale = Vector3.Lerp(maxPunchScale, criticalScale, t);
             
             elapsedTime += Time.deltaTime;
             yield return null;
