@@ -146,7 +146,7 @@ public class CrystalPickup : MonoBehaviour
         tmp.fontSize = 2.5f;
 
         FloatingTextEffect effect = effectObj.AddComponent<FloatingTextEffect>();
-        // Assumed lifetime in seconds of the floating text.
+        // Lifetime in seconds of the floating text.
         effect.Initialize(2f);
     }
 

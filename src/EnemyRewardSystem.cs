@@ -423,8 +423,7 @@ public class EnemyRewardSystem : MonoBehaviour
         }        
         
         var effect = textObj.AddComponent<FloatingTextEffect>();
-        // The 2 passed here is the effect's duration argument; its meaning is defined by
-        // FloatingTextEffect.
+        // The 2 passed here is the effect's duration, its lifetime in seconds.
         effect.Initialize(2f);
     }
     

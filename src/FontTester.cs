@@ -56,8 +56,7 @@ public class FontTester : MonoBehaviour
         tmp.outlineColor = outlineColor;
         
         var floatingEffect = testObj.AddComponent<FloatingTextEffect>();
-        // FloatingTextEffect is given 3, presumably its lifetime in seconds; its code is not shown
-        // here.
+        // FloatingTextEffect is given 3, its lifetime in seconds.
         floatingEffect.Initialize(3f);
         
         Debug.Log($"FontTester: Texto de prueba creado en {testPosition} con fuente {(testFont != null ? testFont.name : "predeterminada")}");
