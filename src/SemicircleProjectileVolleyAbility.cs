@@ -75,7 +75,7 @@ public class SemicircleProjectileVolleyAbility : BossAbilityBase
         }
 
         // Realizar disparos en ráfagas
-        for (int volleyCount = 0; volleyCount < Mathf.Max(1, numberOfVolleys); volleyCount++)
+        for (int volleyIndex = 0; volleyIndex < Mathf.Max(1, numberOfVolleys); volleyIndex++)
         {
             Transform[] selectedFirePoints;
             // Determinar qué fire points usar
@@ -123,7 +123,7 @@ public class SemicircleProjectileVolleyAbility : BossAbilityBase
             }
 
             // Esperar entre ráfagas (excepto después de la última ráfaga)
-            if (numberOfVolleys > 1 && volleyCount < numberOfVolleys - 1 && timeBetweenVolleys > 0f)
+            if (numberOfVolleys > 1 && volleyIndex < numberOfVolleys - 1 && timeBetweenVolleys > 0f)
             {
                 yield return new WaitForSeconds(timeBetweenVolleys);
             }
