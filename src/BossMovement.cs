@@ -603,20 +603,20 @@ public class BossMovement : MonoBehaviour
         // This uses the boss's own Z as the viewport depth, whereas CalculateBounds uses
         // nearClipPlane. The two agree for an orthographic camera; with a perspective camera the
         // drawn box can differ from the runtime bounds.
-        float cameraZ = this.transform.position.z;
-        float minX = mainCamera.ViewportToWorldPoint(new Vector3(0f, 0f, cameraZ)).x;
-        float maxX = mainCamera.ViewportToWorldPoint(new Vector3(1f, 0f, cameraZ)).x;
-        float gizmoTargetCenterY = mainCamera.ViewportToWorldPoint(new Vector3(0.5f, targetPatrolViewportY, cameraZ)).y;
+        float bossZ = this.transform.position.z;
+        float minX = mainCamera.ViewportToWorldPoint(new Vector3(0f, 0f, bossZ)).x;
+        float maxX = mainCamera.ViewportToWorldPoint(new Vector3(1f, 0f, bossZ)).x;
+        float gizmoTargetCenterY = mainCamera.ViewportToWorldPoint(new Vector3(0.5f, targetPatrolViewportY, bossZ)).y;
         float paddedMinX = minX + screenEdgePaddingHorizontal; float paddedMaxX = maxX - screenEdgePaddingHorizontal;
         float paddedMinY = gizmoTargetCenterY - (verticalPatrolRange / 2f) + screenEdgePaddingVertical; float paddedMaxY = gizmoTargetCenterY + (verticalPatrolRange / 2f) - screenEdgePaddingVertical;
         float gizmoMinPatrolX = paddedMinX + currentBossHalfWidth; float gizmoMaxPatrolX = paddedMaxX - currentBossHalfWidth;
         float gizmoMinPatrolY = paddedMinY + currentBossHalfHeight; float gizmoMaxPatrolY = paddedMaxY - currentBossHalfHeight;
         if (gizmoMaxPatrolX < gizmoMinPatrolX) gizmoMaxPatrolX = gizmoMinPatrolX;
         if (gizmoMaxPatrolY < gizmoMinPatrolY) gizmoMaxPatrolY = gizmoMinPatrolY;
-        Vector3 topLeftPatrolArea = new Vector3(gizmoMinPatrolX, gizmoMaxPatrolY, cameraZ);
-        Vector3 topRightPatrolArea = new Vector3(gizmoMaxPatrolX, gizmoMaxPatrolY, cameraZ);
-        Vector3 bottomLeftPatrolArea = new Vector3(gizmoMinPatrolX, gizmoMinPatrolY, cameraZ);
-        Vector3 bottomRightPatrolArea = new Vector3(gizmoMaxPatrolX, gizmoMinPatrolY, cameraZ);
+        Vector3 topLeftPatrolArea = new Vector3(gizmoMinPatrolX, gizmoMaxPatrolY, bossZ);
+        Vector3 topRightPatrolArea = new Vector3(gizmoMaxPatrolX, gizmoMaxPatrolY, bossZ);
+        Vector3 bottomLeftPatrolArea = new Vector3(gizmoMinPatrolX, gizmoMinPatrolY, bossZ);
+        Vector3 bottomRightPatrolArea = new Vector3(gizmoMaxPatrolX, gizmoMinPatrolY, bossZ);
         Gizmos.color = Color.cyan; Gizmos.DrawLine(topLeftPatrolArea, topRightPatrolArea); Gizmos.DrawLine(topRightPatrolArea, bottomRightPatrolArea); Gizmos.DrawLine(bottomRightPatrolArea, bottomLeftPatrolArea); Gizmos.DrawLine(bottomLeftPatrolArea, topLeftPatrolArea);
         if (Application.isPlaying && hasPatrolTarget && _currentState == BossMoveState.Patrolling) { Gizmos.color = Color.green; Gizmos.DrawSphere(currentPatrolTarget, 0.3f); Gizmos.DrawLine(transform.position, currentPatrolTarget); }
     }
