@@ -519,7 +519,7 @@ public class BossHealth : MonoBehaviour, IDamageable
                         enemyProj.Initialize(deflectedProjectileSpeed, deflectedProjectileDamage, deflectedProjectilePrefab.GetComponent<EnemyProjectile>()?.defaultKnockbackForce ?? 0f);
                     }
 
-                    // Nuevo proyectil de láser de jefe
+                    // Proyectil de láser de jefe
                     BossLaserProjectile laserProj = deflectedProj.GetComponent<BossLaserProjectile>();
                     if (laserProj != null)
                     {

@@ -37,7 +37,6 @@ public class SmoothMovementController : MonoBehaviour
             {
                 float effectiveMaxSpeed = maxSpeed > 0f ? maxSpeed : Mathf.Infinity;
                 
-                // USAR LA VARIABLE currentSmoothTime AQUÍ
                 transform.position = Vector3.SmoothDamp(
                     transform.position, 
                     targetPositionInternal, 
