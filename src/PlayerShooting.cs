@@ -908,7 +908,6 @@ public class PlayerShooting : MonoBehaviour
     // --- Coroutine for Smooth Rotation ---
     private IEnumerator RotateTowardsTargetCoroutine(Transform target)
     {
-        Quaternion startRotation = transform.rotation;
         Quaternion targetRotation = Quaternion.identity;
         float timer = 0f;
 
