@@ -964,7 +964,7 @@ public class PlayerShooting : MonoBehaviour
     // --- Coroutine for Smooth Upright Rotation ---
     private IEnumerator RotateToUprightCoroutine()
     {
-        Quaternion currentRotation = transform.rotation;
+        Quaternion startRotation = transform.rotation;
         Quaternion uprightRotation = Quaternion.identity; // 0, 0, 0
         float timer = 0f;
         Debug.Log("Starting rotation back to upright.");
@@ -972,7 +972,7 @@ public class PlayerShooting : MonoBehaviour
         while (timer < rotateToUpDuration)
         {
             transform.rotation = Quaternion.Slerp(
-                currentRotation,
+                startRotation,
                 uprightRotation,
                 timer / rotateToUpDuration
             );
