@@ -880,7 +880,7 @@ public class PlayerShooting : MonoBehaviour
         }
         
         // --- Play Random Sound ---
-        // Usar el nuevo AudioManager y el método para sonidos aleatorios
+        // Usar el AudioManager y el método para sonidos aleatorios
         if (AudioManager.Instance != null && plasmaFireSounds.Count > 0)
         {
             AudioManager.Instance.PlayRandomSFX(plasmaFireSounds, 1.0f); // Volume 1.0f

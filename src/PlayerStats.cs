@@ -197,7 +197,7 @@ public class PlayerStats : MonoBehaviour
         }
         else
         {
-            // Nuevo sistema por niveles - aplicar TODOS los niveles alcanzados
+            // Sistema por niveles - aplicar TODOS los niveles alcanzados
             for (int i = 1; i <= currentLevel; i++)
             {
                 PermanentUpgradeType effectType = upgradeData.GetEffectTypeForLevel(i);
