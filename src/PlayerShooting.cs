@@ -880,7 +880,7 @@ public class PlayerShooting : MonoBehaviour
         }
         
         // --- Play Random Sound ---
-        // Usar el nuevo AudioManager y el método para sonidos aleatorios
+        // Usar el AudioManager y el método para sonidos aleatorios
         if (AudioManager.Instance != null && plasmaFireSounds.Count > 0)
         {
             AudioManager.Instance.PlayRandomSFX(plasmaFireSounds, 1.0f); // Volume 1.0f
@@ -908,7 +908,6 @@ public class PlayerShooting : MonoBehaviour
     // --- Coroutine for Smooth Rotation ---
     private IEnumerator RotateTowardsTargetCoroutine(Transform target)
     {
-        Quaternion startRotation = transform.rotation;
         Quaternion targetRotation = Quaternion.identity;
         float timer = 0f;
 
@@ -965,7 +964,7 @@ public class PlayerShooting : MonoBehaviour
     // --- Coroutine for Smooth Upright Rotation ---
     private IEnumerator RotateToUprightCoroutine()
     {
-        Quaternion currentRotation = transform.rotation;
+        Quaternion startRotation = transform.rotation;
         Quaternion uprightRotation = Quaternion.identity; // 0, 0, 0
         float timer = 0f;
         Debug.Log("Starting rotation back to upright.");
@@ -973,7 +972,7 @@ public class PlayerShooting : MonoBehaviour
         while (timer < rotateToUpDuration)
         {
             transform.rotation = Quaternion.Slerp(
-                currentRotation,
+                startRotation,
                 uprightRotation,
                 timer / rotateToUpDuration
             );
