@@ -9,7 +9,6 @@ using System.Linq; // Necesario para usar .Where, .ToList
 public class DifficultyDirector : MonoBehaviour
 {
     // PATRÓN SINGLETON: Para que cualquier script pueda acceder a él fácilmente.
-    // Esto sigue siendo útil para tu game flow.
     public static DifficultyDirector Instance { get; private set; }
 
     [Header("Enemy Database")]
@@ -102,7 +101,7 @@ public class DifficultyDirector : MonoBehaviour
     }
 
     /// <summary>
-    /// El nuevo cerebro del spawner. Planifica una oleada completa.
+    /// El cerebro del spawner. Planifica una oleada completa.
     /// </summary>
     /// <returns>Una lista de EnemyData de los enemigos a spawnear.</returns>
     public List<EnemyData> GenerateWave()

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Gestiona la salud y muerte de un enemigo.
-/// Ahora puede ser configurado a través de un asset de tipo EnemyData.
+/// Puede ser configurado a través de un asset de tipo EnemyData.
 /// </summary>
 [RequireComponent(typeof(Collider2D))]
 [RequireComponent(typeof(Rigidbody2D))]
