@@ -634,14 +634,12 @@ public class EnemyHealth : MonoBehaviour, IDamageable, IBattable
         if (newTarget != null)
         {
             // Volar hacia el nuevo target
-            Vector3 directionToTarget = (newTarget.position - transform.position).normalized;
-            battedDirection = directionToTarget;
+            battedDirection = (newTarget.position - transform.position).normalized;
         }
         else
         {
             // Sin target = rebota en dirección opuesta al jugador con variación aleatoria
-            Vector3 awayFromPlayer = (transform.position - GameObject.FindGameObjectWithTag("Player").transform.position).normalized;
-            battedDirection = awayFromPlayer;
+            battedDirection = (transform.position - GameObject.FindGameObjectWithTag("Player").transform.position).normalized;
             
             // Añadir variación aleatoria para que no vaya siempre en línea recta
             float randomAngle = Random.Range(-45f, 45f);
