@@ -46,7 +46,6 @@ public class ScrollRectGamepadAutoScroll : MonoBehaviour
         Vector3 targetTransformPosition = target.localPosition;
 
         float viewportHeight = viewport.rect.height;
-        float contentHeight = contentPanel.rect.height;
         float targetHeight = target.rect.height;
 
         // Calculate if visible
