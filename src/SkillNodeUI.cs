@@ -358,7 +358,6 @@ public class SkillNodeUI : MonoBehaviour, IPointerClickHandler, IPointerEnterHan
     private IEnumerator AnimatePurchase()
     {
         Vector3 originalScale = Vector3.one;
-        Color originalColor = nodeBackground != null ? nodeBackground.color : Color.white;
 
         // Efecto de compra - más dramático
         yield return StartCoroutine(AnimateScaleWithEase(originalScale * 1.3f, 0.2f, EaseType.EaseOutBack));
@@ -369,8 +368,8 @@ public class SkillNodeUI : MonoBehaviour, IPointerClickHandler, IPointerEnterHan
         // Cambiar a color de comprado
         if (nodeBackground != null)
         {
-            // Fades from white, ignoring the color captured above, so the fade starts with a jump
-            // from the current background.
+            // Fades from white, not from the current background color, so the fade starts with a
+            // jump.
             yield return StartCoroutine(AnimateColor(Color.white, purchasedColor, 0.5f));
         }
     }
