@@ -348,22 +348,22 @@ public class SkillNodeUI : MonoBehaviour, IPointerClickHandler, IPointerEnterHan
     {
         // Pulses relative to Vector3.one, not the current scale, so keystone nodes return to
         // normal size afterwards.
-        Vector3 originalScale = Vector3.one;
+        Vector3 normalScale = Vector3.one;
 
         // Pulsar un poco para indicar disponibilidad
-        yield return StartCoroutine(AnimateScaleWithEase(originalScale * 1.2f, 0.3f, EaseType.EaseOutBack));
-        yield return StartCoroutine(AnimateScaleWithEase(originalScale, 0.2f, EaseType.EaseOutElastic));
+        yield return StartCoroutine(AnimateScaleWithEase(normalScale * 1.2f, 0.3f, EaseType.EaseOutBack));
+        yield return StartCoroutine(AnimateScaleWithEase(normalScale, 0.2f, EaseType.EaseOutElastic));
     }
 
     private IEnumerator AnimatePurchase()
     {
-        Vector3 originalScale = Vector3.one;
+        Vector3 normalScale = Vector3.one;
 
         // Efecto de compra - más dramático
-        yield return StartCoroutine(AnimateScaleWithEase(originalScale * 1.3f, 0.2f, EaseType.EaseOutBack));
+        yield return StartCoroutine(AnimateScaleWithEase(normalScale * 1.3f, 0.2f, EaseType.EaseOutBack));
 
         // Volver a la escala normal
-        StartCoroutine(AnimateScaleWithEase(originalScale, 0.3f, EaseType.EaseOutBounce));
+        StartCoroutine(AnimateScaleWithEase(normalScale, 0.3f, EaseType.EaseOutBounce));
 
         // Cambiar a color de comprado
         if (nodeBackground != null)
