@@ -370,7 +370,7 @@ public class PermanentUpgradeCardController : MonoBehaviour
                     }
                 }
 
-                // Mostrar costo - VERSIÓN SIMPLIFICADA
+                // Mostrar costo
                 try
                 {
                     // This block only formats the cost. Button interactivity is decided in the
