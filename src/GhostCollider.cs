@@ -59,7 +59,6 @@ public class GhostCollider : MonoBehaviour
         PlayerCounterAttack playerCounterAttack = player.GetComponent<PlayerCounterAttack>();
         PlayerShooting playerShooting = player.GetComponent<PlayerShooting>();
         PlayerPhaseShift playerPhaseShift = player.GetComponent<PlayerPhaseShift>();
-        PlayerMineBatter playerMineBatter = player.GetComponent<PlayerMineBatter>();
 
         // --- Lógica de Proyectiles del Jefe (Contraataque de Alas) ---
         if (((1 << other.gameObject.layer) & bossProjectileInterceptLayers) != 0) // Si se intercepta un proyectil del jefe
