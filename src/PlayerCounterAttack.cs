@@ -417,7 +417,6 @@ public class PlayerCounterAttack : MonoBehaviour
              _playerMovement.SetRotationControl(false);
         }
 
-        Quaternion originalRotation = transform.rotation;
         // Para la orientación "hacia arriba", la rotación objetivo es Quaternion.identity
         // si asumimos que la orientación base (cuando no hay targeting) ya es hacia arriba.
         Quaternion uprightRotation = Quaternion.identity; 
@@ -452,7 +451,6 @@ public class PlayerCounterAttack : MonoBehaviour
 
         // Fase 3: Rotar de vuelta a la orientación hacia arriba (tiempo limitado)
         elapsedTime = 0f;
-        Quaternion startReturnRotation = transform.rotation;
         while (elapsedTime < rotateToUprightDuration && transform.rotation != uprightRotation)
         {
             transform.rotation = Quaternion.RotateTowards(transform.rotation, uprightRotation, counterRotationSpeed * Time.unscaledDeltaTime);
