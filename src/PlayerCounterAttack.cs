@@ -199,7 +199,7 @@ public class PlayerCounterAttack : MonoBehaviour
 
         // --- Activar Intangibilidad para el Modo Dual ---
         if (_playerHealth != null) {
-            // Usar la nueva coroutine para la intangibilidad temporal
+            // Usar la coroutine para la intangibilidad temporal
             StartCoroutine(DualWingIntangibilityCoroutine());
         }
         // --- Fin Intangibilidad ---

@@ -1,5 +1,5 @@
 using UnityEngine;
-using UnityEngine.InputSystem; // ¡Añadido para el nuevo sistema de Input!
+using UnityEngine.InputSystem; // Para el nuevo sistema de Input
 using System.Collections;
 using System.Collections.Generic; // Necesario para usar listas
 
