@@ -315,12 +315,12 @@ public class PlayerMineBatter : MonoBehaviour
         }
 
         // Determinar dirección: si hay target lockeado, ir hacia él; si no, hacia el enemigo más cercano
-        Transform lockedTarget = null;
+        Transform batTarget = null;
         // Lock-on wins over proximity; the closest enemy is measured from the batted object, not
         // from the player.
         if (playerMovement.IsLockOnActive && playerMovement.LockedOnEnemy != null)
         {
-            lockedTarget = playerMovement.LockedOnEnemy;
+            batTarget = playerMovement.LockedOnEnemy;
         }
         else
         {
@@ -328,20 +328,20 @@ public class PlayerMineBatter : MonoBehaviour
             GameObject closestEnemy = enemySpawner.GetClosestEnemy(objectComponent.transform.position);
             if (closestEnemy != null)
             {
-                lockedTarget = closestEnemy.transform;
+                batTarget = closestEnemy.transform;
             }
         }
 
         bool batSucceeded = false;
 
-        if (lockedTarget != null)
+        if (batTarget != null)
         {
             // Unity's overloaded null check also catches objects destroyed earlier in the same
             // frame.
             if (objectComponent != null && objectComponent.gameObject != null)
             {
                 // Redirigir hacia el target
-                objectToBat.Bat(lockedTarget);
+                objectToBat.Bat(batTarget);
 
                 // Verificar si el objeto sigue existiendo después de ser bateado
                 if (objectComponent != null && objectComponent.gameObject != null)
