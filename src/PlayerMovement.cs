@@ -282,8 +282,7 @@ public class PlayerMovement : MonoBehaviour
         Vector3 screenPoint = mainCamera.WorldToViewportPoint(target.transform.position);
         // The viewport runs from 0 to 1 on both axes. The strict bounds reject points exactly on
         // the edge, and z > 0 rejects points behind the camera.
-        bool onScreen = screenPoint.z > 0f && screenPoint.x > 0f && screenPoint.x < 1f && screenPoint.y > 0f && screenPoint.y < 1f;
-        return onScreen;
+        return screenPoint.z > 0f && screenPoint.x > 0f && screenPoint.x < 1f && screenPoint.y > 0f && screenPoint.y < 1f;
     }
 
     private void DeactivateLockOn()
