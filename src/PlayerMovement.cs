@@ -233,7 +233,7 @@ public class PlayerMovement : MonoBehaviour
         // Buscamos el enemigo más cercano Y visible en la lista del spawner
         Transform nearestTarget = null;
         float nearestDistance = float.MaxValue;
-        int enemiesCheckedCount = 0;
+        int visibleEnemyCount = 0;
 
         // Only enemies listed by the spawner are candidates; destroyed entries still in the list
         // are skipped.
@@ -244,7 +244,7 @@ public class PlayerMovement : MonoBehaviour
             // Comprobamos si el objetivo está en pantalla
             if (IsTargetVisible(enemy))
             {
-                enemiesCheckedCount++;
+                visibleEnemyCount++;
                 // Squared distance is enough for picking the nearest, since the order is the same
                 // and no square root is needed.
                 float distance = (transform.position - enemy.transform.position).sqrMagnitude;
@@ -257,7 +257,7 @@ public class PlayerMovement : MonoBehaviour
         }
 
         // Log al final de la búsqueda
-        Debug.Log($"Búsqueda de Lock-On completada. Enemigos visibles encontrados: {enemiesCheckedCount}. Enemigo más cercano: {(nearestTarget != null ? nearestTarget.name : "Ninguno")}");
+        Debug.Log($"Búsqueda de Lock-On completada. Enemigos visibles encontrados: {visibleEnemyCount}. Enemigo más cercano: {(nearestTarget != null ? nearestTarget.name : "Ninguno")}");
 
         if (nearestTarget != null)
         {
