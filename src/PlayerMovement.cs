@@ -700,11 +700,11 @@ public class PlayerMovement : MonoBehaviour
         main.startSize = Mathf.Lerp(_originalStartSize, _originalStartSize * sizeMultiplierAtMaxSpeed, speedRatioForVisuals);
 
         // --- 3. Lógica para modificar la dirección de las partículas usando 'Shape' ---
-        float horizontalInput = Mathf.Clamp(this.currentVelocity.x / maxSpeed, -1f, 1f);
+        float horizontalSpeedRatio = Mathf.Clamp(this.currentVelocity.x / maxSpeed, -1f, 1f);
 
         // Dejamos que el sistema de partículas calcule la posición
         // Lo único que controlamos es la ROTACIÓN de esa forma
-        shape.rotation = new Vector3(0f, 0f, horizontalInput * flameMaxTiltAngle);
+        shape.rotation = new Vector3(0f, 0f, horizontalSpeedRatio * flameMaxTiltAngle);
     }
 
 
