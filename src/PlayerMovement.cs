@@ -494,7 +494,7 @@ public class PlayerMovement : MonoBehaviour
 
             // The player becomes intangible for the dash. The coroutine clears it after
             // dashDuration unless slow motion is active at that moment.
-            if (playerHealth != null) { playerHealth.SetIntangible(true); StartCoroutine(EndDashInvulnerabilityMaybe()); }
+            if (playerHealth != null) { playerHealth.SetIntangible(true); StartCoroutine(EndDashIntangibilityMaybe()); }
             if (dashStartEffectPrefab != null) { Instantiate(dashStartEffectPrefab, transform.position, Quaternion.identity); }
             Debug.Log($"Dash iniciado. Direction: {dashDirection}, InPlace: {(direction == Vector2.zero)}");
             if (direction != Vector2.zero)
@@ -523,10 +523,10 @@ public class PlayerMovement : MonoBehaviour
         }
     }
 
-    private IEnumerator EndDashInvulnerabilityMaybe()
+    private IEnumerator EndDashIntangibilityMaybe()
     {
         yield return new WaitForSeconds(dashDuration);
-        // Check if slow motion is NOT active before turning off invulnerability
+        // Check if slow motion is NOT active before turning off intangibility
         if (TimeManager.Instance == null || !TimeManager.Instance.IsSlowMotionActive())
         {
             if (playerHealth != null) { playerHealth.SetIntangible(false); } // Solo desactiva aquí si NO hay slow motion
