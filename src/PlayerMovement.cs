@@ -233,7 +233,7 @@ public class PlayerMovement : MonoBehaviour
         // Buscamos el enemigo más cercano Y visible en la lista del spawner
         Transform nearestTarget = null;
         float nearestDistance = float.MaxValue;
-        int enemiesCheckedCount = 0;
+        int visibleEnemyCount = 0;
 
         // Only enemies listed by the spawner are candidates; destroyed entries still in the list
         // are skipped.
@@ -244,7 +244,7 @@ public class PlayerMovement : MonoBehaviour
             // Comprobamos si el objetivo está en pantalla
             if (IsTargetVisible(enemy))
             {
-                enemiesCheckedCount++;
+                visibleEnemyCount++;
                 // Squared distance is enough for picking the nearest, since the order is the same
                 // and no square root is needed.
                 float distance = (transform.position - enemy.transform.position).sqrMagnitude;
@@ -257,7 +257,7 @@ public class PlayerMovement : MonoBehaviour
         }
 
         // Log al final de la búsqueda
-        Debug.Log($"Búsqueda de Lock-On completada. Enemigos visibles encontrados: {enemiesCheckedCount}. Enemigo más cercano: {(nearestTarget != null ? nearestTarget.name : "Ninguno")}");
+        Debug.Log($"Búsqueda de Lock-On completada. Enemigos visibles encontrados: {visibleEnemyCount}. Enemigo más cercano: {(nearestTarget != null ? nearestTarget.name : "Ninguno")}");
 
         if (nearestTarget != null)
         {
@@ -282,8 +282,7 @@ public class PlayerMovement : MonoBehaviour
         Vector3 screenPoint = mainCamera.WorldToViewportPoint(target.transform.position);
         // The viewport runs from 0 to 1 on both axes. The strict bounds reject points exactly on
         // the edge, and z > 0 rejects points behind the camera.
-        bool onScreen = screenPoint.z > 0f && screenPoint.x > 0f && screenPoint.x < 1f && screenPoint.y > 0f && screenPoint.y < 1f;
-        return onScreen;
+        return screenPoint.z > 0f && screenPoint.x > 0f && screenPoint.x < 1f && screenPoint.y > 0f && screenPoint.y < 1f;
     }
 
     private void DeactivateLockOn()
@@ -495,7 +494,7 @@ public class PlayerMovement : MonoBehaviour
 
             // The player becomes intangible for the dash. The coroutine clears it after
             // dashDuration unless slow motion is active at that moment.
-            if (playerHealth != null) { playerHealth.SetIntangible(true); StartCoroutine(EndDashInvulnerabilityMaybe()); }
+            if (playerHealth != null) { playerHealth.SetIntangible(true); StartCoroutine(EndDashIntangibilityMaybe()); }
             if (dashStartEffectPrefab != null) { Instantiate(dashStartEffectPrefab, transform.position, Quaternion.identity); }
             Debug.Log($"Dash iniciado. Direction: {dashDirection}, InPlace: {(direction == Vector2.zero)}");
             if (direction != Vector2.zero)
@@ -524,10 +523,10 @@ public class PlayerMovement : MonoBehaviour
         }
     }
 
-    private IEnumerator EndDashInvulnerabilityMaybe()
+    private IEnumerator EndDashIntangibilityMaybe()
     {
         yield return new WaitForSeconds(dashDuration);
-        // Check if slow motion is NOT active before turning off invulnerability
+        // Check if slow motion is NOT active before turning off intangibility
         if (TimeManager.Instance == null || !TimeManager.Instance.IsSlowMotionActive())
         {
             if (playerHealth != null) { playerHealth.SetIntangible(false); } // Solo desactiva aquí si NO hay slow motion
@@ -701,11 +700,11 @@ public class PlayerMovement : MonoBehaviour
         main.startSize = Mathf.Lerp(_originalStartSize, _originalStartSize * sizeMultiplierAtMaxSpeed, speedRatioForVisuals);
 
         // --- 3. Lógica para modificar la dirección de las partículas usando 'Shape' ---
-        float horizontalInput = Mathf.Clamp(this.currentVelocity.x / maxSpeed, -1f, 1f);
+        float horizontalSpeedRatio = Mathf.Clamp(this.currentVelocity.x / maxSpeed, -1f, 1f);
 
         // Dejamos que el sistema de partículas calcule la posición
         // Lo único que controlamos es la ROTACIÓN de esa forma
-        shape.rotation = new Vector3(0f, 0f, horizontalInput * flameMaxTiltAngle);
+        shape.rotation = new Vector3(0f, 0f, horizontalSpeedRatio * flameMaxTiltAngle);
     }
 
 
